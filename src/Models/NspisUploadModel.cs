@@ -1,0 +1,12 @@
+namespace Tortabex.Models
+{
+    /// <summary>
+    /// A file queued for sending with its creation time.
+    /// </summary>
+    public class NspisUploadModel
+    {
+        public string creationTime { get; set; } = "";
+
+        public string filePath { get; set; } = "";
+    }
+}
