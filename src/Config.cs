@@ -21,10 +21,20 @@ namespace Tortabex
         public static IEnumerable<string> kUrlkDomains = (ConfigurationManager.AppSettings["ApiDomains"] ?? "")
             .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
+        private static string credentialStr = "";
+
         /// <summary>
-        /// Device id sent as the Device-Id header.
+        /// Device id sent as the Device-Id header; setting it updates the shared HttpClient.
         /// </summary>
-        public static string CredentialStr = "";
+        public static string CredentialStr
+        {
+            get => credentialStr;
+            set
+            {
+                credentialStr = value;
+                Service.ClientUtils.UpdateCredential();
+            }
+        }
 
         /// <summary>
         /// Set when the QR card size or position changed; stored on exit.

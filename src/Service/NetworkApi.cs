@@ -79,18 +79,23 @@ namespace Tortabex.Service
         /// 统一请求接口
         /// </summary>
         /// <param name="target"></param>
-        /// <param name="retryCount"></param>
-        /// <param name="current"></param>
+        /// <param name="maxRetries"></param>
+        /// <param name="retryDelayMs"></param>
         /// <returns></returns>
-        public async Task<WebResponse<T>> ExecuteFunc(Func<Task<WebResponse<T>>> target, int retryCount = 3, int current = 0)
+        public Task<WebResponse<T>> ExecuteFunc(Func<Task<WebResponse<T>>> target, int maxRetries = 3, int retryDelayMs = 2000)
+        {
+            return ExecuteFunc(target, maxRetries, retryDelayMs, 0);
+        }
+
+        private async Task<WebResponse<T>> ExecuteFunc(Func<Task<WebResponse<T>>> target, int retryCount, int retryDelayMs, int current)
         {
             Console.WriteLine("--- Retry中 执行请求,当前次 ={0} 时间为 = {1}", current, DateTime.Now.ToUniversalTime().ToString());
             // The request runs to completion synchronously before the code is inspected, so this
             // call holds its thread for the whole attempt.
             var response = target.Invoke().GetAwaiter().GetResult();
             // Only kRetryCode triggers another attempt. With retryCount = 3, target runs at most 4
-            // times: the first call plus 3 retries, each after a 2 s wait. After the 4th failure,
-            // 3 - 3 <= 0, and the caller gets kErrorBackCode.
+            // times: the first call plus 3 retries, each after a retryDelayMs wait. After the 4th
+            // failure, 3 - 3 <= 0, and the caller gets kErrorBackCode.
             if (response.code == kRetryCode)
             {
                 if (retryCount - current <= 0)
@@ -99,27 +104,11 @@ namespace Tortabex.Service
                     return new WebResponse<T>() { code = kErrorBackCode, msg = "" };
                 }
                 current++;
-                switch (current)
-                {
-                    case 1:
-                        Console.WriteLine("再次执行--- 返回的是 kRetryCode ，  1等待2秒");
-                        // Thread.Sleep blocks the calling thread for the delay instead of yielding
-                        // it.
-                        System.Threading.Thread.Sleep(2000);
-                        break;
-                    case 2:
-                        Console.WriteLine("再次执行--- 返回的是 kRetryCode， 2等待2秒 ");
-                        System.Threading.Thread.Sleep(2000);
-                        break;
-                    case 3:
-                        Console.WriteLine("再次执行--- 返回的是 kRetryCode， 3 等待2秒 ");
-                        System.Threading.Thread.Sleep(2000);
-                        break;
-                    default:
-                        break;
-                }
+                Console.WriteLine("再次执行--- 返回的是 kRetryCode， {0} 等待{1}毫秒", current, retryDelayMs);
+                // Thread.Sleep blocks the calling thread for the delay instead of yielding it.
+                System.Threading.Thread.Sleep(retryDelayMs);
                 Console.WriteLine("等待完毕，继续执行-------  ");
-                return await ExecuteFunc(target, retryCount, current);
+                return await ExecuteFunc(target, retryCount, retryDelayMs, current);
             }
             return response;
         }
@@ -128,7 +117,7 @@ namespace Tortabex.Service
         /// refreshes the token and repeats the call. 429 becomes FrequentlyCode. HTTP 401 returns
         /// the user to login. Everything else becomes kRetryCode.
         /// </summary>
-        public async Task<WebResponse<T>> RequestData(string url, Dictionary<string, object> par)
+        public async Task<WebResponse<T>> RequestData(string url, Dictionary<string, object> par = null)
         {
             StringContent jsonContent = null;
             HttpResponseMessage responseMessage = null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading.Tasks;
-using Tortabex.Database;
 using Tortabex;
 using System.Windows.Annotations;
 using ICSharpCode.SharpZipLib.Zip;

@@ -1,5 +1,4 @@
 using Tortabex.Common;
-using Tortabex.Popup;
 using Tortabex.Template;
 using Tortabex.ViewModels;
 using System; 
