@@ -225,8 +225,8 @@ namespace Tortabex.Common
         }
 
         /// <summary>
-        /// [hospital name, patient name] from a JAHIS prescription text: record 11 (medical
-        /// institution) holds the name in its 5th field, record 51 (patient) in its 3rd.
+        /// [hospital name, patient name] from a JAHIS prescription text: record 1 (medical
+        /// institution) holds the name in its 5th field, record 11 (patient) in its 3rd.
         /// </summary>
         public static string[] ParseHospitalPatientWithJahisValue(string jahis)
         {
@@ -238,11 +238,11 @@ namespace Tortabex.Common
             foreach (string line in jahis.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] fields = line.Split(',');
-                if (fields[0] == "11" && fields.Length > 4)
+                if (fields[0] == "1" && fields.Length > 4)
                 {
                     result[0] = fields[4];
                 }
-                else if (fields[0] == "51" && fields.Length > 2)
+                else if (fields[0] == "11" && fields.Length > 2)
                 {
                     result[1] = fields[2];
                 }
