@@ -8,7 +8,7 @@ namespace Tortabex.Tests
     /// <summary>
     /// The settings store through Mono's file-backed registry.
     /// </summary>
-    [Collection("Registry")]
+    [Collection("Server")]
     public class PersistenceTests
     {
         [Fact]
