@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
+using System.Threading.Tasks;
+using Tortabex.Common;
+using Tortabex.Models;
+using Tortabex.Persistence;
+using Tortabex.Service;
+using Tortabex.ViewModels;
+using Xunit;
+
+namespace Tortabex.Tests
+{
+    /// <summary>
+    /// The session rules every API call rests on: token refresh, return to login, stale list
+    /// replies, retries; and the migration of the old config.dat.
+    /// </summary>
+    [Collection("Server")]
+    public class SessionRulesTests
+    {
+        private readonly ServerFixture mFixture;
+
+        public SessionRulesTests(ServerFixture fixture)
+        {
+            mFixture = fixture;
+        }
+
+        [Fact]
+        public void ExpiredTokenIsRefreshedAndTheCallRepeated()
+        {
+            mFixture.Server.TokenLifetime = TimeSpan.FromMilliseconds(500);
+            try
+            {
+                mFixture.Login();
+                string oldToken = GlobalValues.TokenStr;
+                Thread.Sleep(800);
+                WebResponse<MerchantResult> response = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result;
+                Assert.Equal(200, response.code);
+                Assert.Equal("P001", response.result.pharmacy_id);
+                Assert.NotEqual(oldToken, GlobalValues.TokenStr);
+            }
+            finally
+            {
+                mFixture.Server.TokenLifetime = TimeSpan.FromHours(2);
+                mFixture.Login();
+            }
+        }
+
+        [Fact]
+        public void UnauthorizedReplyGoesBackToLoginOnce()
+        {
+            PersistenceUtils.Init();
+            GlobalValues.TokenStr = "Bearer unknown";
+            PersistenceUtils.SetLoginCredential(GlobalValues.TokenStr);
+            try
+            {
+                WebResponse<MerchantResult> response = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result;
+                Assert.Equal(401, response.code);
+                for (int i = 0; i < 50 && PersistenceUtils.GetLoginCredential() != ""; i++)
+                {
+                    Thread.Sleep(100);
+                }
+                // The stored token is cleared, which App.OnStartup reads as logged out.
+                Assert.Equal("", PersistenceUtils.GetLoginCredential());
+
+                // A second 401 before the next login does not run it again.
+                PersistenceUtils.SetLoginCredential("Bearer unknown");
+                NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Wait();
+                Thread.Sleep(500);
+                Assert.Equal("Bearer unknown", PersistenceUtils.GetLoginCredential());
+            }
+            finally
+            {
+                Utils.SetBackToLoginTaskNull();
+                mFixture.Login();
+            }
+        }
+
+        [Fact]
+        public void ListReplySupersededByANewerRequestIsDropped()
+        {
+            var par = new Dictionary<string, object> { { "status", StatusType.NotRead }, { "sortTime", 0 } };
+            Task<WebResponse<PrescriptionListResult>> first = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par);
+            // A newer home list request was made while the first was under way.
+            ListTimestampUtils.GetHomeTimestamp();
+            Assert.Equal(ErrorCode.CancelRequestCode, first.Result.code);
+
+            WebResponse<PrescriptionListResult> latest = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par).Result;
+            Assert.Equal(200, latest.code);
+        }
+
+        [Fact]
+        public void ExecuteFuncRetriesOnlyTheRetryCode()
+        {
+            int calls = 0;
+            WebResponse<string> retried = NetworkApi<string>.Instance.ExecuteFunc(() =>
+            {
+                calls++;
+                return Task.FromResult(new WebResponse<string> { code = 1100 });
+            }, maxRetries: 3, retryDelayMs: 0).Result;
+            Assert.Equal(4, calls);
+            Assert.Equal(500, retried.code);
+
+            calls = 0;
+            WebResponse<string> answered = NetworkApi<string>.Instance.ExecuteFunc(() =>
+            {
+                calls++;
+                return Task.FromResult(new WebResponse<string> { code = 429 });
+            }, maxRetries: 3, retryDelayMs: 0).Result;
+            Assert.Equal(1, calls);
+            Assert.Equal(429, answered.code);
+        }
+
+        [Fact]
+        public void OldConfigDatIsReadBackAndOtherTypesRefused()
+        {
+            string path = Path.Combine(Utils.GetTortabexInProgramDataPath(), "config.dat");
+            try
+            {
+                var old = new SerializableModel
+                {
+                    UserInfo = new UserInfoModel { token_type = "Bearer", access_token = "abc" },
+                    InputDirPath = "/scan/in",
+                    OutputDirPath = "/scan/out",
+                    QRIndexMode = 1,
+                    InstallCerState = true,
+                    QRImageWH = 170,
+                    MarRight = 8,
+                };
+                using (FileStream stream = File.Create(path))
+                {
+                    new BinaryFormatter().Serialize(stream, old);
+                }
+                SerializableModel read = SerializeAction.BackSerialize();
+                Assert.Equal("abc", read.UserInfo.access_token);
+                Assert.Equal("/scan/in", read.InputDirPath);
+                Assert.Equal(170, read.QRImageWH);
+                Assert.True(read.InstallCerState);
+
+                using (FileStream stream = File.Create(path))
+                {
+                    new BinaryFormatter().Serialize(stream, new List<string> { "x" });
+                }
+                Assert.Null(SerializeAction.BackSerialize());
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+    }
+}
