@@ -315,16 +315,10 @@ namespace Tortabex.ViewModels
 
 
                         //SelectDirページから設置ページに戻る
+                        // MainTabWindow hosts the dialog in its SelectDirWindow and closes it on
+                        // this token, as the again-dialog does.
+                        Messenger.Default.Send<string>("", MessengerConfig.kSelectDirWindowCloseToken);
 
-                        if (t.GetType() == typeof(MainTabWindow))
-                        {
-                            (t as MainTabWindow).CloseRightView();
-                        }
-                        else
-                        {
-                            (t as Window).Close();
-                        }
-                        
                     }
                     else
                     {
@@ -336,14 +330,14 @@ namespace Tortabex.ViewModels
         }
 
         /// <summary>
-        /// Properties are set in this order so the output check runs against the default mode 1
-        /// before the passed mode is applied.
+        /// The mode is set before the output path, so the output check runs against the passed
+        /// mode.
         /// </summary>
         public SelectDirDialogViewModel(String tempInputDirPath, String tempoutputDirPath, int tempQrIndexMode)
         {
             InputDirPath = tempInputDirPath;
-            OutputDirPath = tempoutputDirPath;
             QRIndexMode = tempQrIndexMode;
+            OutputDirPath = tempoutputDirPath;
         }
     }
 }

@@ -82,9 +82,9 @@ namespace Tortabex.ViewModels
             mLastSettingModel.LastNsDirPath = GlobalValues.NsipsDirPath;
             mLastSettingModel.LastSelectQRIndex = GlobalValues.QRIndexMode;
             InputDirPath = GlobalValues.InputDirPath;
+            SelectedQRIndex = GlobalValues.QRIndexMode;
             OutputDirPath = GlobalValues.OutputDirPath;
             NsDirPath = GlobalValues.NsipsDirPath;
-            SelectedQRIndex = GlobalValues.QRIndexMode;
 
             // The NSIPS service is restarted with the current folder each time settings arrive,
             // and the return value drives the running indicator.
