@@ -196,7 +196,7 @@ namespace Tortabex.Persistence
             }
             catch (Exception ex)
             {
-                Common.Utils.UploadHandleError("Registry", "LastTimeValueName", ex);
+                Common.Utils.UploadHandleError("Registry", "GetLastTime", ex);
             }
 
             return 0;
@@ -356,7 +356,7 @@ namespace Tortabex.Persistence
             }
             catch (Exception ex)
             {
-                Common.Utils.UploadHandleError("Registry", "SetCredentialStatus", ex);
+                Common.Utils.UploadHandleError("Registry", "SetQRImageWH", ex);
             }
         }
 
@@ -378,7 +378,7 @@ namespace Tortabex.Persistence
             }
             catch (Exception ex)
             {
-                Common.Utils.UploadHandleError("Registry", "GetQRImageWH", ex);
+                Common.Utils.UploadHandleError("Registry", "GetQRMarRight", ex);
             }
 
             return wh;

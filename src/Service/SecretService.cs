@@ -338,7 +338,7 @@ namespace Tortabex.Service
             }
             catch (Exception e)
             {
-                Utils.UploadHandleError("SecretService", "Unzip", e);
+                Utils.UploadHandleError("SecretService", "UnzipAndBase64", e);
                 return base64s;
             }
         }

@@ -94,6 +94,7 @@ namespace Tortabex.Views
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
+            base.OnClosed(e);
             Console.WriteLine("UpdateWindow OnClosed() enter");
             if (!isToUpdate)
             {

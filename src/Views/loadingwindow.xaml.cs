@@ -28,10 +28,9 @@ namespace Tortabex.Views
                     border.Background = new SolidColorBrush(Colors.Transparent);
                 }
                 loadingBlock.Text = loadingText;
-                // Height follows the parent's rendered height, but width uses its Width property,
-                // which may be NaN when unset.
+                // Size follows the parent's rendered size.
                 this.Height = window.ActualHeight;
-                this.Width = window.Width;
+                this.Width = window.ActualWidth;
                 // A window cannot own itself, and a loading window is not made the owner of
                 // another.
                 if (window.GetType() != typeof(LoadingWindow))
@@ -124,7 +123,7 @@ namespace Tortabex.Views
             }
             catch (Exception ex)
             {
-                Utils.UploadHandleError("LoadingWindow", "ShowLoading", ex);
+                Utils.UploadHandleError("LoadingWindow", "ShowLoadingInWeb", ex);
             }
         }
         protected override void OnClosed(EventArgs e)
