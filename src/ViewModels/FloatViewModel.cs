@@ -122,8 +122,6 @@ namespace Tortabex.ViewModels
                     // Without a code window the queue is left as is; only the count is reset.
                     return;
                 }
-                floatQRWindow.DeleteAll();
-
                 if (NotScanedNum > 0)
                 {
                     List<FloatQRViewModel> noHandleModels = floatQRWindow.GetNotHandleQRModels();
@@ -135,6 +133,7 @@ namespace Tortabex.ViewModels
                         Service.RegService.SaveToTxt(viewModel.qrContent, viewModel.filename, viewModel.id);
                     }
                 }
+                floatQRWindow.DeleteAll();
                 NotScanedNum = 0;
                 QRTextModelList.RemoveRange(0, QRTextModelList.Count);
             }
