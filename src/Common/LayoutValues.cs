@@ -18,9 +18,9 @@ namespace Tortabex.Template
     /// </summary>
     public static class QRItemValue
     {
-        public static double ScaleFactor = 3;
-        public static double ItemHToW = 20;
-        public static double ItemHToImage = 60;
+        public static double ScaleFactor = 2;
+        public static double ItemHToW = 62;
+        public static double ItemHToImage = 102;
     }
 
     public enum Orientation
