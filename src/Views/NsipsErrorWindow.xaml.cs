@@ -56,8 +56,9 @@ namespace Tortabex.Views
 
 
         /// <summary>
-        /// Each new alert is inserted at index 0, so the newest sits at the top of the panel; it
-        /// starts at Canvas top -100 so the fall animation brings it in from above.
+        /// Each new alert is inserted at index 0, so the newest sits at the bottom of the panel
+        /// (BottomToTop) and pushes the older ones up; it starts at Canvas top -100 so the fall
+        /// animation brings it in from above.
         /// </summary>
         public void AddNewItem(NsipsErrorViewModel viewModel)
         {
