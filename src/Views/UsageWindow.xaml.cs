@@ -10,7 +10,10 @@ namespace Tortabex.Views
         public UsageWindow()
         {
             InitializeComponent();
-
+            // The view model puts the PDF viewer into the host and loads the manual.
+            UsageViewModel viewModel = new UsageViewModel(PdfHost);
+            DataContext = viewModel;
+            Closed += (s, e) => viewModel.Dispose();
         }
 
     }
