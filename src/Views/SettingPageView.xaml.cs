@@ -22,5 +22,14 @@ namespace Tortabex.Views
         {
             (DataContext as SettingViewModel)?.Dispose();
         }
+
+        /// <summary>
+        /// A ticked or unticked output field reaches the preview and the change check only
+        /// through UpdatePreviewText.
+        /// </summary>
+        private void OptionCheckBox_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as SettingViewModel)?.UpdatePreviewText();
+        }
     }
 }
