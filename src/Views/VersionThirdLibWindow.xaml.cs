@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Tortabex.Common;
 using Tortabex.Models;
 using Tortabex.ViewModels;
 
@@ -10,7 +11,12 @@ namespace Tortabex.Views
         public VersionThirdLibWindow()
         {
             InitializeComponent();
+            VersionText.Text = Utils.GetVersionStr();
+        }
 
+        private void CloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
         }
 
     }
