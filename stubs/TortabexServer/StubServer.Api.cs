@@ -130,7 +130,8 @@ namespace TortabexServer
 
         /// <summary>
         /// A JAHIS field group; a field is selected unless the client saved it in
-        /// jahis_hidden_fields.
+        /// jahis_hidden_fields. Values name a field as the client's preview reads them: "N-M" is
+        /// field M of record N (field 1 = the record number).
         /// </summary>
         private static object FieldGroup(Account account, string name, params string[] fields)
         {
@@ -170,9 +171,9 @@ namespace TortabexServer
                     jahis_receive_self = Options(account, "jahis_receive_self", 1, "0:自局で受信しない", "1:自局で受信する"),
                     jahis_fields = new
                     {
-                        hospital = FieldGroup(account, "医療機関", "hospital_code:医療機関コード", "hospital_name:医療機関名称", "hospital_tel:電話番号", "doctor_name:医師氏名"),
-                        patient = FieldGroup(account, "患者", "patient_name:氏名", "patient_kana:カナ氏名", "patient_birthday:生年月日", "patient_sex:性別"),
-                        medicineList = FieldGroup(account, "処方", "medicine_name:薬品名", "medicine_usage:用法", "medicine_days:日数"),
+                        hospital = FieldGroup(account, "医療機関", "1-3:医療機関コード", "1-5:医療機関名称", "3-2:電話番号", "5-4:医師氏名"),
+                        patient = FieldGroup(account, "患者", "11-3:氏名", "11-4:カナ氏名", "13-2:生年月日", "12-2:性別"),
+                        medicineList = FieldGroup(account, "処方", "201-7:薬品名", "111-5:用法", "101-5:日数"),
                     },
                     path_source = SettingStr(account, "path_source"),
                     path_destination = SettingStr(account, "path_destination"),
