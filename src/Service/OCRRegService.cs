@@ -828,7 +828,7 @@ namespace Tortabex.Service
                     }
                 }
                 System.GC.Collect();
-                GC.WaitForFullGCComplete();
+                GC.WaitForPendingFinalizers();
                 Utils.GetCpuMemNow("End hanlde one file, Name is " + fileInfo.Name);
             };
             PreFileHandleTaskQueue.Instance.AddTaskAndRuning(model);
@@ -914,7 +914,7 @@ namespace Tortabex.Service
             int imgRotateState;
             var qrContent = QRDeteRegService.HandleImg(imageData, true, out imgRotateData, out imgRotateState);
             System.GC.Collect();
-            GC.WaitForFullGCComplete();
+            GC.WaitForPendingFinalizers();
             Utils.GetCpuMemNow("End HandleImg in dll，Name is " + imgNameWithoutExt);
             Utils.LoggerDebug($"name is {imgNameWithoutExt}, rotation is {imgRotateState}");
             // A rotation state of -2 discards the image: no apply request is sent and the method
@@ -2075,7 +2075,7 @@ namespace Tortabex.Service
             // Forces a full collection after the native call so that each page's bitmap memory is
             // released before the next page is handled.
             System.GC.Collect();
-            GC.WaitForFullGCComplete();
+            GC.WaitForPendingFinalizers();
             Utils.GetCpuMemNow("End HandleImg in dll，Name is " + imageName);
             Utils.LoggerDebug($"【OCRRegService】RegAndUploadWithImgData，name is {imageName}, rotation is {imgRotateState}");
 

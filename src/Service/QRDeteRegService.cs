@@ -310,7 +310,9 @@ namespace Tortabex.Service
                 if (bmpSource.PixelFormat != PixelFormat.Format24bppRgb)
                 {
                     bmp = new Bitmap(bmpSource.Width, bmpSource.Height, PixelFormat.Format24bppRgb);
-                    bmp.SetResolution(bmpSource.HorizontalResolution, bmpSource.VerticalResolution);
+                    // libgdiplus gives a copied bitmap 0 dpi, which SetResolution refuses.
+                    if (bmpSource.HorizontalResolution > 0 && bmpSource.VerticalResolution > 0)
+                        bmp.SetResolution(bmpSource.HorizontalResolution, bmpSource.VerticalResolution);
                     using (Graphics graph = Graphics.FromImage(bmp))
                     {
                         graph.DrawImage(bmpSource, new Rectangle(0, 0, bmpSource.Width, bmpSource.Height));

@@ -1,0 +1,176 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using QRCoder;
+using Tortabex.Common;
+using Tortabex.Service;
+using TortabexServer;
+using Xunit;
+
+namespace Tortabex.Tests
+{
+    /// <summary>
+    /// Scans dropped into the watched input folder, registered end to end: the watcher, the file
+    /// and upload queues, the native QR stand-in and the server stand-in.
+    /// </summary>
+    [Collection("Server")]
+    public class ScanRegistrationTests
+    {
+        private static readonly Encoding Sjis = Encoding.GetEncoding("shift_jis");
+        private static readonly OCRRegService Ocr = OCRRegService.Instance;
+
+        private readonly StubServer mServer;
+        private readonly string mInput = NewDir();
+        private readonly string mOutput = NewDir();
+
+        public ScanRegistrationTests(ServerFixture fixture)
+        {
+            mServer = fixture.Server;
+            // DestPdf is shared by every run on the machine and an existing <id>.jpeg is kept, so
+            // the stand-in's ids are made unique to this run.
+            FieldInfo nextId = typeof(StubServer).GetField("mNextId", BindingFlags.NonPublic | BindingFlags.Instance);
+            if ((long)nextId.GetValue(mServer) < 1000000)
+            {
+                nextId.SetValue(mServer, DateTimeOffset.Now.ToUnixTimeMilliseconds());
+            }
+            // InitServiceAction opens WPF windows; the native QR set-up it starts is called here.
+            typeof(OCRRegService).Assembly.GetType("Tortabex.Service.QRDeteRegService").GetMethod("InitDll").Invoke(null, null);
+            GlobalValues.InputDirPath = mInput;
+            GlobalValues.OutputDirPath = mOutput;
+            GlobalValues.QRIndexMode = 1;
+            GlobalValues.QRReg = 1;
+            GlobalValues.ReceiveSelf = 1;
+            GlobalValues.PdfMode = 0;
+            GlobalValues.PdfDelete = 0;
+            GlobalValues.DelayDelete = 0;
+            GlobalValues.JahisOutput = 1;
+            GlobalValues.JahisData = -1;
+            GlobalValues.JahisIndex = -1;
+            Ocr.StopWatch();
+            Assert.True(Ocr.FileListenerServer(mInput));
+        }
+
+        /// <summary>
+        /// A readable scan with an unsupported extension is left alone; a PDF that cannot be
+        /// opened is not applied but copied to QuesPdf as type 3.
+        /// </summary>
+        [Fact]
+        public void UnsupportedAndUnreadableFilesAreNotRegistered()
+        {
+            string bmp = Drop("scan.bmp", path => { using (Bitmap page = Page(Jahis("山田太郎", "ロキソニン錠６０ｍｇ"))) page.Save(path, ImageFormat.Bmp); });
+            string name = "broken-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            byte[] junk = Encoding.ASCII.GetBytes("%PDF-1.4\nnot a document\n");
+            Drop(name + ".pdf", path => File.WriteAllBytes(path, junk));
+
+            string ques = Path.Combine(Utils.GetTortabexInProgramDataPath(), "QuesPdf");
+            string copy = WaitFor(() => Directory.Exists(ques) ? Directory.GetFiles(ques, name + "_*").SingleOrDefault() : null, 30);
+            Assert.Matches(name + @"_\d{14}_3\.pdf$", copy);
+            Assert.Equal(junk, File.ReadAllBytes(copy));
+            File.Delete(copy);
+            Assert.True(File.Exists(bmp));
+            Assert.DoesNotContain(mServer.Files, f => f.OriginFileName == "scan.bmp" || f.OriginFileName == name + ".pdf");
+        }
+
+        /// <summary>
+        /// DestPdf keeps page images 7 days; with delayed deletion on, scans stay 1 day in the
+        /// input folder. Younger files and files of other types stay.
+        /// </summary>
+        [Fact]
+        public void CleanupsRemoveOnlyFilesPastTheirAge()
+        {
+            Ocr.StopWatch();
+            string tag = Guid.NewGuid().ToString("N");
+            string oldImage = Aged(Path.Combine(Ocr.GetDestDir(), tag + "-old.jpeg"), 8);
+            string newImage = Aged(Path.Combine(Ocr.GetDestDir(), tag + "-new.jpeg"), 6);
+            Ocr.RemoveLongTimePdf();
+            Assert.False(File.Exists(oldImage));
+            Assert.True(File.Exists(newImage));
+            File.Delete(newImage);
+
+            string oldScan = Aged(Path.Combine(mInput, "old.pdf"), 2);
+            string newScan = Aged(Path.Combine(mInput, "new.png"), 0.5);
+            string oldOther = Aged(Path.Combine(mInput, "old.txt"), 2);
+            GlobalValues.PdfDelete = 1;
+            Ocr.RemoveFileInInputDir();
+            Assert.True(File.Exists(oldScan));
+            GlobalValues.DelayDelete = 1;
+            Ocr.RemoveFileInInputDir();
+            Assert.False(File.Exists(oldScan));
+            Assert.True(File.Exists(newScan));
+            Assert.True(File.Exists(oldOther));
+        }
+
+        #region helpers
+
+        private static string NewDir()
+        {
+            return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tortabex-scan-" + Guid.NewGuid().ToString("N"))).FullName;
+        }
+
+        private static string Jahis(string patient, string medicine)
+        {
+            return "JAHIS10\r\n1,1,1234567,13,テスト病院\r\n5,,内科\r\n11,," + patient + ",ヤマダタロウ\r\n51,20240401\r\n201,1," + medicine + ",3,1,錠\r\n";
+        }
+
+        private static Bitmap Qr(string text)
+        {
+            QRCodeData data = new QRCodeGenerator().CreateQrCode(Sjis.GetBytes(text), QRCodeGenerator.ECCLevel.M);
+            return new QRCode(data).GetGraphic(4);
+        }
+
+        /// <summary>
+        /// A white A4 page at 150 dpi with the QR near its top right corner.
+        /// </summary>
+        private static Bitmap Page(string qrText)
+        {
+            Bitmap page = new Bitmap(1240, 1754, PixelFormat.Format24bppRgb);
+            page.SetResolution(150, 150);
+            using (Graphics g = Graphics.FromImage(page))
+            using (Bitmap qr = Qr(qrText))
+            {
+                g.Clear(Color.White);
+                g.DrawImage(qr, 1240 - 80 - qr.Width, 80, qr.Width, qr.Height);
+            }
+            return page;
+        }
+
+        private static string Aged(string path, double days)
+        {
+            File.WriteAllText(path, "x");
+            File.SetCreationTime(path, DateTime.Now.AddDays(-days));
+            File.SetLastWriteTime(path, DateTime.Now.AddDays(-days));
+            return path;
+        }
+
+        /// <summary>
+        /// Writes the file elsewhere, then copies it into the watched folder as a scanner would.
+        /// </summary>
+        private string Drop(string name, Action<string> write)
+        {
+            string temp = Path.Combine(NewDir(), name);
+            write(temp);
+            string path = Path.Combine(mInput, name);
+            File.Copy(temp, path);
+            return path;
+        }
+
+        private static T WaitFor<T>(Func<T> get, int seconds = 60)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            T value;
+            while ((value = get()) == null || value.Equals(false))
+            {
+                Assert.True(DateTime.Now < end, "timed out");
+                Thread.Sleep(200);
+            }
+            return value;
+        }
+
+        #endregion
+    }
+}
