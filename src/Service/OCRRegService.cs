@@ -1686,9 +1686,9 @@ namespace Tortabex.Service
                                         var currentImgFileName = String.Format("{0}_{1}", imgNameWithoutExt, i + 1);
                                         if (bitmap != null)
                                         {
-                                                // isLast compares against the last frame of the
-                                                // file, not the last selected frame.
-                                                bool isLast = (i == frameCount - 1);
+                                                // isLast marks the last selected frame, which
+                                                // closes the open group.
+                                                bool isLast = (index == pageCount - 1);
                                                 RegAndUploadWithImgData(applyResult.fileId, currentImgFileName, bitmap, taskId, index + 1, isLast, needMergeList);
                                         }
                                         else
@@ -1902,7 +1902,7 @@ namespace Tortabex.Service
                                                 var bitmap = PDFToBitmap(currentSplitCompletePath);
                                                 if (bitmap != null)
                                                 {
-                                                    var isLast = (i == inputDocument.PageCount - 1);
+                                                    var isLast = (index == pageCount - 1); // the last selected page
                                                     Console.WriteLine($"【OCRRegService】PDFSpliteApplyRegUpload，Start RegAndUpload {currentImgName}，taskid = {taskId}, isLast {isLast}");
                                                     RegAndUploadWithImgData(applyResult.fileId, currentImgName, bitmap, taskId, index + 1, isLast, needMergeList);
                                                     // outputDocument 是直接切割的pdf文件，在转Jpeg之后就没有用了，需要删除
@@ -2085,7 +2085,7 @@ namespace Tortabex.Service
                 QRInfoModel infoModel = new QRInfoModel(imageName, imgRotate, qrStr, index);
                 infoModel.id = taskId;
                 TaskIdUtils.AddToDicWithInfoModel(fileId, taskId, infoModel);
-                // isLast is set by the caller only for the final page index of the file. The open
+                // isLast is set by the caller only for the last selected page of the file. The open
                 // group must be flushed here, or its pages would never be queued for upload.
                 if (isLast)
                 { // 最后一个前，处理之前的倒数第二个

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using PdfSharp.Drawing;
 using QRCoder;
 using Tortabex.Common;
 using Tortabex.Service;
@@ -24,6 +25,11 @@ namespace Tortabex.Tests
         private static readonly Encoding Sjis = Encoding.GetEncoding("shift_jis");
         private static readonly OCRRegService Ocr = OCRRegService.Instance;
 
+        /// <summary>
+        /// After an apply every path calls HandlePrescriptionNumModel, and a QR result goes through
+        /// SaveQRContent; both bodies hold WPF types, which Mono cannot load.
+        /// </summary>
+        private const string NeedsWpfFree = "needs HandlePrescriptionNumModel and SaveQRContent free of WPF types under Mono";
         private readonly StubServer mServer;
         private readonly string mInput = NewDir();
         private readonly string mOutput = NewDir();
@@ -53,6 +59,65 @@ namespace Tortabex.Tests
             GlobalValues.JahisIndex = -1;
             Ocr.StopWatch();
             Assert.True(Ocr.FileListenerServer(mInput));
+        }
+
+        [Fact(Skip = NeedsWpfFree)]
+        public void OneImageIsAppliedUploadedKeptAndWrittenAsText()
+        {
+            string text = Jahis("山田太郎", "ロキソニン錠６０ｍｇ");
+            string scan = Drop("scan.PNG", path => { using (Bitmap page = Page(text)) page.Save(path, ImageFormat.Png); });
+
+            string id = WaitFor(() => mServer.Files.FirstOrDefault(f => f.OriginFileName == "scan.PNG")).FileId;
+            WaitFor(() => !TaskIdUtils.IsInDic(id) && !File.Exists(scan));
+            byte[] image = mServer.GetPageImage(id);
+            Assert.NotEmpty(image);
+            Assert.Equal(image, File.ReadAllBytes(Path.Combine(Ocr.GetDestDir(), id + ".jpeg")));
+            StoredPrescription rx = mServer.Prescriptions.Single(p => p.Id == id);
+            Assert.Equal(text, rx.QrContent);
+            Assert.Equal(text + Environment.NewLine, File.ReadAllText(Path.Combine(mOutput, rx.TxtName), Sjis));
+        }
+
+        /// <summary>
+        /// Pages A(JAHIS) B C(JAHIS) D. PdfMode picks the pages (0 all, 1 the 1st, 3rd…, 2 the
+        /// 2nd, 4th…); a JAHIS page opens a prescription and the pages after it without JAHIS
+        /// join it, their QR texts joined.
+        /// </summary>
+        [Theory(Skip = NeedsWpfFree)]
+        [InlineData(0, "ABCD", "AB CD")]
+        [InlineData(1, "AC", "A C")]
+        [InlineData(2, "BD", "")]
+        public void PdfPagesAreFilteredGroupedAndUploaded(int pdfMode, string selected, string groups)
+        {
+            var texts = new[]
+            {
+                Jahis("山田太郎", "ロキソニン錠６０ｍｇ"), "201,2,ムコスタ錠１００ｍｇ,3,1,錠\r\n",
+                Jahis("佐藤花子", "カロナール錠２００"), "201,2,ガスター錠１０ｍｇ,2,1,錠\r\n",
+            };
+            GlobalValues.PdfMode = pdfMode;
+            string name = "rx-" + pdfMode;
+            Drop(name + ".pdf", path => WritePdf(path, texts));
+
+            StoredFile file = WaitFor(() => mServer.Files.FirstOrDefault(f => f.OriginFileName == name + ".pdf"));
+            Assert.Equal(selected.Length, file.PageCount);
+            Func<char, string> task = page => file.TaskIds[selected.IndexOf(page)];
+            string[] expected = groups.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            WaitFor(() => file.TaskIds.All(id => mServer.GetPageImage(id) != null) && !TaskIdUtils.IsInDic(file.FileId)
+                && mServer.Prescriptions.Count(p => file.TaskIds.Contains(p.Id)) == expected.Length
+                && expected.All(g => File.Exists(Path.Combine(mOutput, mServer.Prescriptions.Single(p => p.Id == task(g[0])).TxtName))));
+            foreach (string id in file.TaskIds)
+            {
+                Assert.NotEmpty(mServer.GetPageImage(id));
+                Assert.Equal(mServer.GetPageImage(id), File.ReadAllBytes(Path.Combine(Ocr.GetDestDir(), id + ".jpeg")));
+            }
+            foreach (string group in expected)
+            {
+                StoredPrescription rx = mServer.Prescriptions.Single(p => p.Id == task(group[0]));
+                string merged = string.Concat(group.Select(page => texts[page - 'A']));
+                Assert.Equal(merged, rx.QrContent);
+                Assert.Equal(group.Select(task), rx.TaskIds);
+                Assert.Equal(merged + Environment.NewLine, File.ReadAllText(Path.Combine(mOutput, rx.TxtName), Sjis));
+            }
+            Assert.False(Directory.Exists(Path.Combine(Utils.GetTortabexInProgramDataPath(), "SplitPdf", name)));
         }
 
         /// <summary>
@@ -137,6 +202,27 @@ namespace Tortabex.Tests
                 g.DrawImage(qr, 1240 - 80 - qr.Width, 80, qr.Width, qr.Height);
             }
             return page;
+        }
+
+        private static void WritePdf(string path, string[] qrTexts)
+        {
+            using (var document = new PdfSharp.Pdf.PdfDocument())
+            {
+                foreach (string text in qrTexts)
+                {
+                    using (XGraphics gfx = XGraphics.FromPdfPage(document.AddPage()))
+                    using (var png = new MemoryStream())
+                    {
+                        using (Bitmap qr = Qr(text))
+                        {
+                            qr.Save(png, ImageFormat.Png);
+                        }
+                        png.Position = 0;
+                        gfx.DrawImage(XImage.FromStream(png), 400, 40, 150, 150);
+                    }
+                }
+                document.Save(path);
+            }
         }
 
         private static string Aged(string path, double days)
