@@ -828,7 +828,7 @@ namespace Tortabex.Service
                     }
                 }
                 System.GC.Collect();
-                GC.WaitForFullGCComplete();
+                GC.WaitForPendingFinalizers();
                 Utils.GetCpuMemNow("End hanlde one file, Name is " + fileInfo.Name);
             };
             PreFileHandleTaskQueue.Instance.AddTaskAndRuning(model);
@@ -914,7 +914,7 @@ namespace Tortabex.Service
             int imgRotateState;
             var qrContent = QRDeteRegService.HandleImg(imageData, true, out imgRotateData, out imgRotateState);
             System.GC.Collect();
-            GC.WaitForFullGCComplete();
+            GC.WaitForPendingFinalizers();
             Utils.GetCpuMemNow("End HandleImg in dll，Name is " + imgNameWithoutExt);
             Utils.LoggerDebug($"name is {imgNameWithoutExt}, rotation is {imgRotateState}");
             // A rotation state of -2 discards the image: no apply request is sent and the method
@@ -1686,9 +1686,9 @@ namespace Tortabex.Service
                                         var currentImgFileName = String.Format("{0}_{1}", imgNameWithoutExt, i + 1);
                                         if (bitmap != null)
                                         {
-                                                // isLast compares against the last frame of the
-                                                // file, not the last selected frame.
-                                                bool isLast = (i == frameCount - 1);
+                                                // isLast marks the last selected frame, which
+                                                // closes the open group.
+                                                bool isLast = (index == pageCount - 1);
                                                 RegAndUploadWithImgData(applyResult.fileId, currentImgFileName, bitmap, taskId, index + 1, isLast, needMergeList);
                                         }
                                         else
@@ -1902,7 +1902,7 @@ namespace Tortabex.Service
                                                 var bitmap = PDFToBitmap(currentSplitCompletePath);
                                                 if (bitmap != null)
                                                 {
-                                                    var isLast = (i == inputDocument.PageCount - 1);
+                                                    var isLast = (index == pageCount - 1); // the last selected page
                                                     Console.WriteLine($"【OCRRegService】PDFSpliteApplyRegUpload，Start RegAndUpload {currentImgName}，taskid = {taskId}, isLast {isLast}");
                                                     RegAndUploadWithImgData(applyResult.fileId, currentImgName, bitmap, taskId, index + 1, isLast, needMergeList);
                                                     // outputDocument 是直接切割的pdf文件，在转Jpeg之后就没有用了，需要删除
@@ -2075,7 +2075,7 @@ namespace Tortabex.Service
             // Forces a full collection after the native call so that each page's bitmap memory is
             // released before the next page is handled.
             System.GC.Collect();
-            GC.WaitForFullGCComplete();
+            GC.WaitForPendingFinalizers();
             Utils.GetCpuMemNow("End HandleImg in dll，Name is " + imageName);
             Utils.LoggerDebug($"【OCRRegService】RegAndUploadWithImgData，name is {imageName}, rotation is {imgRotateState}");
 
@@ -2085,7 +2085,7 @@ namespace Tortabex.Service
                 QRInfoModel infoModel = new QRInfoModel(imageName, imgRotate, qrStr, index);
                 infoModel.id = taskId;
                 TaskIdUtils.AddToDicWithInfoModel(fileId, taskId, infoModel);
-                // isLast is set by the caller only for the final page index of the file. The open
+                // isLast is set by the caller only for the last selected page of the file. The open
                 // group must be flushed here, or its pages would never be queued for upload.
                 if (isLast)
                 { // 最后一个前，处理之前的倒数第二个
