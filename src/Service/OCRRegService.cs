@@ -721,30 +721,39 @@ namespace Tortabex.Service
                 RegTotalDelegate?.Invoke(model);
                 if (model.display && !String.IsNullOrEmpty(model.dialogNotice) && isApply)
                 {
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        // 在登记的时候，处方上限弹出
-                        FloatWindow fw = null;
-                        foreach (Window item in Application.Current.Windows)
-                        {
-                            if (item.GetType() == typeof(FloatWindow))
-                            {
-                                fw = item as FloatWindow;
-                                break;
-                            }
-                        }
-
-                        if (fw != null)
-                        {
-                            MessageBox.Show(fw, model.dialogNotice);
-                        }
-                        else
-                        {
-                            MessageBox.Show(Application.Current.MainWindow, model.dialogNotice);
-                        }
-                    });
+                    ShowPrescriptionNumDialog(model.dialogNotice);
                 }
             }
+        }
+
+        /// <summary>
+        /// Kept apart from HandlePrescriptionNumModel so that only showing the dialog needs the
+        /// UI.
+        /// </summary>
+        private void ShowPrescriptionNumDialog(string dialogNotice)
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                // 在登记的时候，处方上限弹出
+                FloatWindow fw = null;
+                foreach (Window item in Application.Current.Windows)
+                {
+                    if (item.GetType() == typeof(FloatWindow))
+                    {
+                        fw = item as FloatWindow;
+                        break;
+                    }
+                }
+
+                if (fw != null)
+                {
+                    MessageBox.Show(fw, dialogNotice);
+                }
+                else
+                {
+                    MessageBox.Show(Application.Current.MainWindow, dialogNotice);
+                }
+            });
         }
 
         /// <summary>

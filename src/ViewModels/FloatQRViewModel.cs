@@ -1,5 +1,4 @@
 using System.IO;
-using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -42,10 +41,14 @@ namespace Tortabex.ViewModels
 
         public string detailsLink { get; set; }
 
-        private ImageSource qrImgSour;
+        private object qrImgSour;
 
+        /// <summary>
+        /// The card's QR image (an ImageSource). Typed object so that this JSON item carries no
+        /// WPF type until SetQRImgSour runs.
+        /// </summary>
         [JsonIgnore]
-        public ImageSource QRImgSour
+        public object QRImgSour
         {
             get => qrImgSour;
             set

@@ -25,11 +25,6 @@ namespace Tortabex.Tests
         private static readonly Encoding Sjis = Encoding.GetEncoding("shift_jis");
         private static readonly OCRRegService Ocr = OCRRegService.Instance;
 
-        /// <summary>
-        /// After an apply every path calls HandlePrescriptionNumModel, and a QR result goes through
-        /// SaveQRContent; both bodies hold WPF types, which Mono cannot load.
-        /// </summary>
-        private const string NeedsWpfFree = "needs HandlePrescriptionNumModel and SaveQRContent free of WPF types under Mono";
         private readonly StubServer mServer;
         private readonly string mInput = NewDir();
         private readonly string mOutput = NewDir();
@@ -61,7 +56,7 @@ namespace Tortabex.Tests
             Assert.True(Ocr.FileListenerServer(mInput));
         }
 
-        [Fact(Skip = NeedsWpfFree)]
+        [Fact]
         public void OneImageIsAppliedUploadedKeptAndWrittenAsText()
         {
             string text = Jahis("山田太郎", "ロキソニン錠６０ｍｇ");
@@ -82,7 +77,7 @@ namespace Tortabex.Tests
         /// 2nd, 4th…); a JAHIS page opens a prescription and the pages after it without JAHIS
         /// join it, their QR texts joined.
         /// </summary>
-        [Theory(Skip = NeedsWpfFree)]
+        [Theory]
         [InlineData(0, "ABCD", "AB CD")]
         [InlineData(1, "AC", "A C")]
         [InlineData(2, "BD", "")]
