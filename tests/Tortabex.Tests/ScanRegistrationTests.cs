@@ -233,10 +233,11 @@ namespace Tortabex.Tests
         /// </summary>
         private string Drop(string name, Action<string> write)
         {
-            string temp = Path.Combine(NewDir(), name);
+            // Written under a name the watcher ignores, then renamed, as a scanner finishing a file.
+            string temp = Path.Combine(mInput, name + ".part");
             write(temp);
             string path = Path.Combine(mInput, name);
-            File.Copy(temp, path);
+            File.Move(temp, path);
             return path;
         }
 
