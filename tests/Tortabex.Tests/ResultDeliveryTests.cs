@@ -3,16 +3,18 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using ICSharpCode.SharpZipLib.Zip;
 using Tortabex.Common;
+using Tortabex.Models;
 using Tortabex.Service;
+using Tortabex.ViewModels;
 using Xunit;
 
 namespace Tortabex.Tests
 {
     /// <summary>
-    /// Index-mode text files and the page archives. The deliveries that lead to them (fast poll,
-    /// passive poll, HandleQRListResponse) carry FloatQRViewModel, which Mono cannot load.
+    /// Results delivered by the fast poll, the index-mode text files and the page archives.
     /// </summary>
     [Collection("Server")]
     public class ResultDeliveryTests : IDisposable
@@ -30,6 +32,74 @@ namespace Tortabex.Tests
         public void Dispose()
         {
             Directory.Delete(mDir, true);
+        }
+
+        /// <summary>
+        /// A one-page prescription registered as OCRRegService does it (apply with the QR text,
+        /// upload, page image kept in DestPdf); returns its task id.
+        /// </summary>
+        private static string Register()
+        {
+            byte[] jpeg = { 0xFF, 0xD8, (byte)Environment.TickCount, 0xFF, 0xD9 };
+            var apply = new Dictionary<string, object> { { "shootType", 5 }, { "originFileName", "scan.jpg" }, { "pageCount", 1 }, { "qrContent", kJahis }, { "qrIndexMode", 1 }, { "timestamp", 0 }, { "serverTimeMs", 0 } };
+            string id = NetworkApi<ApplyModel>.Instance.RequestData(Config.kAsyncApplyURL(), apply).Result.result.applyResult.fileId;
+            var upload = new Dictionary<string, object> { { "id", id }, { "originFileName", "scan" }, { "retryTimes", 0 }, { "fileStatus", 1 } };
+            NetworkApi<UploadFileModel>.Instance.UploadImage(Config.kUploadFileURL(), upload, jpeg).Wait();
+            File.Delete(Path.Combine(Utils.GetDestDir(), id + ".jpeg"));
+            OCRRegService.Instance.SaveImgBytesToDestPath(jpeg, id);
+            TaskIdUtils.AddTaskId(id);
+            return id;
+        }
+
+        private static bool Polled(string id)
+        {
+            for (int i = 0; i < 50 && TaskIdUtils.GetTaskIds().Contains(id); i++)
+            {
+                Thread.Sleep(200);
+            }
+            return !TaskIdUtils.GetTaskIds().Contains(id);
+        }
+
+        [Fact]
+        public void FastPollDeliversByModeAndKeepsWhatCouldNotBeSaved()
+        {
+            string output = Path.Combine(mDir, "out");
+            Directory.CreateDirectory(output);
+            GlobalValues.JahisOutput = 1;
+            GlobalValues.JahisData = -1;
+            GlobalValues.JahisIndex = -1;
+            GlobalValues.QRIndexMode = 1;
+            var cards = new List<FloatQRViewModel>();
+            OCRRegService.AddFloatQRDelegate onCards = list => cards.AddRange(list);
+            OCRRegService.Instance.FloatQRDelegate += onCards;
+            OCRRegService.Instance.StartQRListTimer();
+            try
+            {
+                // Index mode: the text file is written, the pages archived, the id acknowledged.
+                GlobalValues.OutputDirPath = output;
+                string saved = Register();
+                Assert.True(Polled(saved));
+                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Directory.GetFiles(output, "*.txt").Single()));
+                Assert.Single(Directory.GetFiles(GlobalValues.PreZipDirPath, "*.zip", SearchOption.AllDirectories));
+
+                // A text file that can't be written is not acknowledged: the id stays.
+                GlobalValues.OutputDirPath = Path.Combine(mDir, "missing");
+                string unsaved = Register();
+                Assert.False(Polled(unsaved));
+                TaskIdUtils.Delete(new List<string> { unsaved });
+
+                // QR mode: the result becomes a card.
+                GlobalValues.QRIndexMode = 0;
+                string shown = Register();
+                Assert.True(Polled(shown));
+                Assert.Equal(shown, cards.Single().id);
+                Assert.Equal("山田太郎", cards.Single().patientName);
+            }
+            finally
+            {
+                OCRRegService.Instance.StopQRListTimer();
+                OCRRegService.Instance.FloatQRDelegate -= onCards;
+            }
         }
 
         [Fact]
