@@ -23,8 +23,11 @@ namespace Tortabex.Tests
         private const string kJahis = "JAHIS7\r\n1,1,1310000001,13,テスト病院\r\n11,P001,山田太郎,ヤマダタロウ\r\n201,1,ロキソニン錠６０ｍｇ,3,錠";
         private readonly string mDir = Path.Combine(Path.GetTempPath(), "tortabex-delivery-" + Guid.NewGuid().ToString("N"));
 
-        public ResultDeliveryTests()
+        private readonly ServerFixture mFixture;
+
+        public ResultDeliveryTests(ServerFixture fixture)
         {
+            mFixture = fixture;
             Directory.CreateDirectory(mDir);
             GlobalValues.PreZipDirPath = Path.Combine(mDir, "prezip");
         }
@@ -79,8 +82,10 @@ namespace Tortabex.Tests
                 GlobalValues.OutputDirPath = output;
                 string saved = Register();
                 Assert.True(Polled(saved));
-                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Directory.GetFiles(output, "*.txt").Single()));
-                Assert.Single(Directory.GetFiles(GlobalValues.PreZipDirPath, "*.zip", SearchOption.AllDirectories));
+                // (Results of other tests' scans may come in the same replies.)
+                var rx = mFixture.Server.Prescriptions.Single(p => p.Id == saved);
+                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Path.Combine(output, rx.TxtName)));
+                Assert.Contains(Directory.GetFiles(GlobalValues.PreZipDirPath, "*.zip", SearchOption.AllDirectories), f => f.EndsWith(Path.DirectorySeparatorChar + rx.Id + ".zip"));
 
                 // A text file that can't be written is not acknowledged: the id stays.
                 GlobalValues.OutputDirPath = Path.Combine(mDir, "missing");
@@ -92,8 +97,7 @@ namespace Tortabex.Tests
                 GlobalValues.QRIndexMode = 0;
                 string shown = Register();
                 Assert.True(Polled(shown));
-                Assert.Equal(shown, cards.Single().id);
-                Assert.Equal("山田太郎", cards.Single().patientName);
+                Assert.Equal("山田太郎", cards.Single(card => card.id == shown).patientName);
             }
             finally
             {
