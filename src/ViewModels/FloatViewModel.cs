@@ -583,6 +583,8 @@ namespace Tortabex.ViewModels
 
             AnimationUtils.RemoveAnimation(qRItem);
             isScaning = false;
+            // Read now: the removal below clears viewModel while the report may still be queued.
+            string scanId = viewModel.id;
 
             // Removal waits for the animation length on a separate thread, then returns to the UI
             // thread, because the item must stay in the panel while it animates.
@@ -608,7 +610,7 @@ namespace Tortabex.ViewModels
             System.Threading.Tasks.Task.Run(() =>
             {
                 Dictionary<string, object> data = new Dictionary<string, object>();
-                data["id"] = viewModel.id;
+                data["id"] = scanId;
                 WebResponse<List<NoneResult>> response = NetworkApi<List<NoneResult>>.Instance.ExecuteFunc(() =>
                 {
                     return NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kAsyncQRScanURL(), data);
