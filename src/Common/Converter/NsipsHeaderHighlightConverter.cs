@@ -48,8 +48,7 @@ namespace Tortabex.Common.Converter
                     case 2:
                         return Visibility.Collapsed;
                     default:
-                        // Unknown values return a brush in the Visibility branch.
-                        return Brushes.White;
+                        return Visibility.Collapsed;
                 }
             }
 
