@@ -1,4 +1,5 @@
 using System.IO;
+using System.Text;
 using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
@@ -82,17 +83,25 @@ namespace Tortabex.ViewModels
         /// </summary>
         public void SetQRImgSour()
         {
+            BitmapImage image = new BitmapImage();
+            image.BeginInit();
+            image.CacheOption = BitmapCacheOption.OnLoad;
+            image.StreamSource = new MemoryStream(CreateQRPng());
+            image.EndInit();
+            image.Freeze();
+            QRImgSour = image;
+        }
+
+        /// <summary>
+        /// PNG of the card's QR symbol. It carries the Shift_JIS bytes of qrContent, as JAHIS
+        /// symbols do for the pharmacy system that scans the card.
+        /// </summary>
+        public byte[] CreateQRPng()
+        {
             using (QRCodeGenerator generator = new QRCodeGenerator())
-            using (QRCodeData data = generator.CreateQrCode(qrContent ?? "", QRCodeGenerator.ECCLevel.M))
+            using (QRCodeData data = generator.CreateQrCode(Encoding.GetEncoding("shift_jis").GetBytes(qrContent ?? ""), QRCodeGenerator.ECCLevel.M))
             {
-                byte[] png = new PngByteQRCode(data).GetGraphic(10);
-                BitmapImage image = new BitmapImage();
-                image.BeginInit();
-                image.CacheOption = BitmapCacheOption.OnLoad;
-                image.StreamSource = new MemoryStream(png);
-                image.EndInit();
-                image.Freeze();
-                QRImgSour = image;
+                return new PngByteQRCode(data).GetGraphic(10);
             }
         }
     }

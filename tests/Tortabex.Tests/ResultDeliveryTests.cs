@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -97,7 +98,15 @@ namespace Tortabex.Tests
                 GlobalValues.QRIndexMode = 0;
                 string shown = Register();
                 Assert.True(Polled(shown));
-                Assert.Equal("山田太郎", cards.Single(card => card.id == shown).patientName);
+                FloatQRViewModel card = cards.Single(c => c.id == shown);
+                Assert.Equal("山田太郎", card.patientName);
+                // The card's symbol carries the Shift_JIS of the content, as read by the program.
+                Type reader = typeof(OCRRegService).Assembly.GetType("Tortabex.Service.QRDeteRegService");
+                reader.GetMethod("InitDll").Invoke(null, null);
+                using (var symbol = new Bitmap(Image.FromStream(new MemoryStream(card.CreateQRPng()))))
+                {
+                    Assert.Equal(kJahis, reader.GetMethod("HandleImg").Invoke(null, new object[] { symbol, true, null, 0 }));
+                }
             }
             finally
             {
