@@ -104,6 +104,7 @@ namespace Tortabex.Common
                     MainTabWindow mainTabWindow = new MainTabWindow(result);
                     Application.Current.MainWindow = mainTabWindow;
                     mainTabWindow.Show();
+                    OCRRegService.Instance.HandlePrescriptionNumModel(result.prescriptionNum, false);
                     new FloatWindow().Show();
                     OCRRegService.Instance.InitServiceAction();
                 });
@@ -126,6 +127,7 @@ namespace Tortabex.Common
                 {
                     LoggerDebug("BackToLogin");
                     OCRRegService.Instance.DisposeAction();
+                    OCRRegService.Instance.StopWatch();
                     NspisService.Stop();
                     NetworkApi<List<NoneResult>>.Instance.Logout(Config.kLogoutURL(), GlobalValues.TokenStr).Wait();
                     PersistenceUtils.SetLoginCredential("");
@@ -168,14 +170,15 @@ namespace Tortabex.Common
         }
 
         /// <summary>
-        /// Brings the main window back.
+        /// Brings the main window back, or creates it again after it was closed.
         /// </summary>
         public static void ShowAction()
         {
             Window mainWindow = Application.Current.Windows.OfType<MainTabWindow>().FirstOrDefault();
             if (mainWindow == null)
             {
-                return;
+                mainWindow = new MainTabWindow(GlobalValues.MerchantModel);
+                Application.Current.MainWindow = mainWindow;
             }
             mainWindow.Show();
             if (mainWindow.WindowState == WindowState.Minimized)

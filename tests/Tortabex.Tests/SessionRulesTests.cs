@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Threading.Tasks;
@@ -54,6 +55,8 @@ namespace Tortabex.Tests
             PersistenceUtils.Init();
             GlobalValues.TokenStr = "Bearer unknown";
             PersistenceUtils.SetLoginCredential(GlobalValues.TokenStr);
+            string input = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "tortabex-logout-" + Guid.NewGuid().ToString("N"))).FullName;
+            Assert.True(OCRRegService.Instance.FileListenerServer(input));
             try
             {
                 WebResponse<MerchantResult> response = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result;
@@ -64,6 +67,8 @@ namespace Tortabex.Tests
                 }
                 // The stored token is cleared, which App.OnStartup reads as logged out.
                 Assert.Equal("", PersistenceUtils.GetLoginCredential());
+                // The folder watch ends with the session.
+                Assert.Null(typeof(OCRRegService).GetField("_watcher", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(OCRRegService.Instance));
 
                 // A second 401 before the next login does not run it again.
                 PersistenceUtils.SetLoginCredential("Bearer unknown");
@@ -75,6 +80,7 @@ namespace Tortabex.Tests
             {
                 Utils.SetBackToLoginTaskNull();
                 mFixture.Login();
+                Directory.Delete(input);
             }
         }
 
