@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 
 namespace Tortabex
 {
@@ -46,26 +47,32 @@ namespace Tortabex
         public static string kMedicalSearchUrl = "/web/history";
         public static string kNsipsListUrl = "/web/nsips";
 
-        public static string kAsyncApplyURL() => kDomain + "/api/scan/apply";
-        public static string kAsyncDetailURL() => kDomain + "/api/prescription/detail";
-        public static string kAsyncListURL() => kDomain + "/api/prescription/list";
-        public static string kAsyncNoticeDownloadURL() => kDomain + "/api/scan/noticeDownload";
-        public static string kAsyncQRScanURL() => kDomain + "/api/prescription/qrScan";
-        public static string kAsyncRegSuccessURL() => kDomain + "/api/scan/regSuccess";
-        public static string kAsyncStatisticsURL() => kDomain + "/api/statistics";
-        public static string kMerchantList() => kDomain + "/api/merchant/list";
-        public static string kMerchantInfo() => kDomain + "/api/merchant/info";
-        public static string kUpdateMerchantInfo() => kDomain + "/api/merchant/update";
-        public static string kLogoutURL() => kDomain + "/api/logout";
-        public static string kPollURL() => kDomain + "/api/poll";
-        public static string kQrlistIdsURL() => kDomain + "/api/scan/qrlist";
-        public static string kRefreashTokenURL() => kDomain + "/api/token/refresh";
-        public static string kUploadFailPdf() => kDomain + "/api/upload/failPdf";
-        public static string kUploadLogURL() => kDomain + "/api/upload/log";
-        public static string kUploadFileURL() => kDomain + "/api/scan/upload";
-        public static string kUploadQRURL() => kDomain + "/api/scan/uploadQr";
-        public static string kUploadQueryURL() => kDomain + "/api/scan/uploadQuery";
-        public static string kNspisTxt() => kDomain + "/api/nsips/txt";
-        public static string kUpdateFeedURL() => kDomain + "/update/appcast.xml";
+        /// <summary>
+        /// kDomain, or the first of kUrlkDomains while none is chosen (the launch migration of the
+        /// old config.dat runs before that). kDomain itself stays empty until then.
+        /// </summary>
+        private static string kUrlDomain() => string.IsNullOrEmpty(kDomain) ? kUrlkDomains.FirstOrDefault() ?? "" : kDomain;
+
+        public static string kAsyncApplyURL() => kUrlDomain() + "/api/scan/apply";
+        public static string kAsyncDetailURL() => kUrlDomain() + "/api/prescription/detail";
+        public static string kAsyncListURL() => kUrlDomain() + "/api/prescription/list";
+        public static string kAsyncNoticeDownloadURL() => kUrlDomain() + "/api/scan/noticeDownload";
+        public static string kAsyncQRScanURL() => kUrlDomain() + "/api/prescription/qrScan";
+        public static string kAsyncRegSuccessURL() => kUrlDomain() + "/api/scan/regSuccess";
+        public static string kAsyncStatisticsURL() => kUrlDomain() + "/api/statistics";
+        public static string kMerchantList() => kUrlDomain() + "/api/merchant/list";
+        public static string kMerchantInfo() => kUrlDomain() + "/api/merchant/info";
+        public static string kUpdateMerchantInfo() => kUrlDomain() + "/api/merchant/update";
+        public static string kLogoutURL() => kUrlDomain() + "/api/logout";
+        public static string kPollURL() => kUrlDomain() + "/api/poll";
+        public static string kQrlistIdsURL() => kUrlDomain() + "/api/scan/qrlist";
+        public static string kRefreashTokenURL() => kUrlDomain() + "/api/token/refresh";
+        public static string kUploadFailPdf() => kUrlDomain() + "/api/upload/failPdf";
+        public static string kUploadLogURL() => kUrlDomain() + "/api/upload/log";
+        public static string kUploadFileURL() => kUrlDomain() + "/api/scan/upload";
+        public static string kUploadQRURL() => kUrlDomain() + "/api/scan/uploadQr";
+        public static string kUploadQueryURL() => kUrlDomain() + "/api/scan/uploadQuery";
+        public static string kNspisTxt() => kUrlDomain() + "/api/nsips/txt";
+        public static string kUpdateFeedURL() => kUrlDomain() + "/update/appcast.xml";
     }
 }
