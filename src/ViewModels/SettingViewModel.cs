@@ -797,8 +797,10 @@ namespace Tortabex.ViewModels
 
 
                 // This refreshes the current hidden list after the restore. Otherwise
-                // CheckIsChange would keep comparing against the pre-cancel ticks.
+                // CheckIsChange would keep comparing against the pre-cancel ticks. The preview
+                // is rebuilt from the restored ticks as an option change does.
                 mCurrentNoSelectList = GetNoSelectList();
+                UpdatePreviewText();
 
                 BottomBtnState = 0;
 
