@@ -88,9 +88,14 @@ namespace Tortabex.Tests
         public void ListReplySupersededByANewerRequestIsDropped()
         {
             var par = new Dictionary<string, object> { { "status", StatusType.NotRead }, { "sortTime", 0 } };
-            Task<WebResponse<PrescriptionListResult>> first = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par);
-            // A newer home list request was made while the first was under way.
-            ListTimestampUtils.GetHomeTimestamp();
+            Task<WebResponse<PrescriptionListResult>> first;
+            // The stand-in's handlers wait on its lock, so the first reply can't come back before
+            // a newer home list request is made while it is under way.
+            lock (typeof(TortabexServer.StubServer).GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mFixture.Server))
+            {
+                first = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par);
+                ListTimestampUtils.GetHomeTimestamp();
+            }
             Assert.Equal(ErrorCode.CancelRequestCode, first.Result.code);
 
             WebResponse<PrescriptionListResult> latest = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par).Result;
@@ -123,6 +128,7 @@ namespace Tortabex.Tests
         public void OldConfigDatIsReadBackAndOtherTypesRefused()
         {
             string path = Path.Combine(Utils.GetTortabexInProgramDataPath(), "config.dat");
+            string domain = Config.kDomain;
             try
             {
                 var old = new SerializableModel
@@ -145,6 +151,14 @@ namespace Tortabex.Tests
                 Assert.Equal(170, read.QRImageWH);
                 Assert.True(read.InstallCerState);
 
+                // At launch its folders are posted before a domain is chosen: the first candidate
+                // domain serves.
+                Config.kUrlkDomains = new[] { domain };
+                Config.kDomain = "";
+                var migrated = new Dictionary<string, object> { { "path_source", read.InputDirPath } };
+                Assert.NotNull(NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kUpdateMerchantInfo(), migrated).Result.result);
+                Assert.Equal("/scan/in", mFixture.Server.GetSettings("P001")["path_source"].ToString());
+
                 using (FileStream stream = File.Create(path))
                 {
                     new BinaryFormatter().Serialize(stream, new List<string> { "x" });
@@ -153,6 +167,8 @@ namespace Tortabex.Tests
             }
             finally
             {
+                Config.kDomain = domain;
+                NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kUpdateMerchantInfo(), new Dictionary<string, object> { { "path_source", "" } }).Wait();
                 File.Delete(path);
             }
         }
