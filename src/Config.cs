@@ -49,9 +49,9 @@ namespace Tortabex
 
         /// <summary>
         /// kDomain, or the first of kUrlkDomains while none is chosen (the launch migration of the
-        /// old config.dat runs before that). kDomain itself stays empty until then.
+        /// old config.dat runs before that). kDomain stays empty until a domain is chosen.
         /// </summary>
-        private static string kUrlDomain() => string.IsNullOrEmpty(kDomain) ? kUrlkDomains.FirstOrDefault() ?? "" : kDomain;
+        public static string kUrlDomain() => string.IsNullOrEmpty(kDomain) ? kUrlkDomains.FirstOrDefault() ?? "" : kDomain;
 
         public static string kAsyncApplyURL() => kUrlDomain() + "/api/scan/apply";
         public static string kAsyncDetailURL() => kUrlDomain() + "/api/prescription/detail";

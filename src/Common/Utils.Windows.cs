@@ -34,10 +34,7 @@ namespace Tortabex.Common
         /// </summary>
         public static void ToCredentialOrMainWindow()
         {
-            if (string.IsNullOrEmpty(Config.kDomain))
-            {
-                Config.kDomain = Config.kUrlkDomains.FirstOrDefault() ?? "";
-            }
+            Config.kDomain = Config.kUrlDomain();
             string deviceId = PersistenceUtils.GetDeviceId();
             if (string.IsNullOrEmpty(deviceId))
             {
