@@ -173,6 +173,8 @@ namespace TortabexServer
         public Account Account;
 
         public DateTime IssuedAt;
+
+        public bool Refreshed;
     }
 
     /// <summary>

@@ -1,6 +1,7 @@
 // Stand-in for the Tortabex server: command line entry point.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 
 namespace TortabexServer
@@ -8,6 +9,7 @@ namespace TortabexServer
     /// <summary>
     /// TortabexServer.exe [prefix] [--accounts FILE] [--token-lifetime SECONDS] [--maintenance TEXT]
     ///   [--update-version V] [--update-url U] [--update-changelog TEXT] [--update-mandatory]
+    ///   [--request-logs DATE[,DATE]] [--request-failed-pdfs]
     /// prefix defaults to http://127.0.0.1:5080/. Runs until Enter (or until killed when there is
     /// no console input).
     /// </summary>
@@ -19,7 +21,7 @@ namespace TortabexServer
             var options = new Dictionary<string, string>();
             for (int i = 0; i < args.Length; i++)
             {
-                if (args[i] == "--update-mandatory")
+                if (args[i] == "--update-mandatory" || args[i] == "--request-failed-pdfs")
                 {
                     options[args[i]] = "true";
                 }
@@ -46,6 +48,11 @@ namespace TortabexServer
                 server.UpdateUrl = options.TryGetValue("--update-url", out string url) ? url : server.UpdateUrl;
                 server.UpdateChangelog = options.TryGetValue("--update-changelog", out string changelog) ? changelog : server.UpdateChangelog;
                 server.UpdateMandatory = options.ContainsKey("--update-mandatory");
+                if (options.TryGetValue("--request-logs", out string dates))
+                {
+                    server.LogDates = dates.Split(',').ToList();
+                }
+                server.FailedUploadSwitch = options.ContainsKey("--request-failed-pdfs");
 
                 server.Start();
                 Console.WriteLine("Tortabex stand-in server listening on {0}", server.Prefix);

@@ -13,7 +13,8 @@ namespace TortabexServer
     /// - a prescription (QR result) is made by apply with qrContent, or by uploadQr; its id is the
     ///   id the client sent (the first page). It is ready once all its pages are uploaded.
     /// - qrlist and poll return ready, undelivered prescriptions; noticeDownload marks them
-    ///   delivered. Pages outside a prescription are "finish" once uploaded.
+    ///   delivered. A prescription returned in an apply or uploadQr reply is delivered with it.
+    ///   Other pages, and such a prescription's id, are "finish" once its pages are uploaded.
     /// - used sheets = sum of pageCount of all applies of the account.
     /// - NSIPS check: each non-empty line is a CSV record; a line starting "1," is the patient
     ///   record "1,&lt;patientId&gt;,&lt;patientName&gt;", every other line a data record. The text fails
@@ -75,7 +76,8 @@ namespace TortabexServer
         }
 
         /// <summary>
-        /// The old token is the refresh credential, valid even when expired; it stops working.
+        /// The old token is the refresh credential, valid even when expired; it then answers 402
+        /// like an expired token, and a refresh with it issues a token again.
         /// </summary>
         private Reply RefreshToken(Call call)
         {
@@ -83,7 +85,7 @@ namespace TortabexServer
             {
                 return Reply.Fail(500, "トークンを更新できません。再度ログインしてください。");
             }
-            mSessions.Remove(call.Token);
+            old.Refreshed = true;
             Session session = NewSession(old.Account);
             return Reply.Ok(new { access_token = session.Token, token_type = "Bearer" });
         }
@@ -356,8 +358,12 @@ namespace TortabexServer
             return prescription;
         }
 
+        /// <summary>
+        /// The result as an apply or uploadQr reply carries it; returned, it counts as delivered.
+        /// </summary>
         private static object QrResult(StoredPrescription prescription)
         {
+            prescription.Delivered = true;
             return new { id = prescription.Id, qrContent = prescription.QrContent, txtName = prescription.TxtName };
         }
 
@@ -417,9 +423,9 @@ namespace TortabexServer
             var merge = new List<object>();
             foreach (string id in StrList(call.Json, "ids").Distinct())
             {
-                if (mPrescriptions.TryGetValue(id, out StoredPrescription prescription))
+                if (mPrescriptions.TryGetValue(id, out StoredPrescription prescription) && !prescription.Delivered)
                 {
-                    if (prescription.PharmacyId == call.Account.pharmacyId && !prescription.Delivered && IsReady(prescription))
+                    if (prescription.PharmacyId == call.Account.pharmacyId && IsReady(prescription))
                     {
                         qrList.Add(QrItem(prescription));
                         merge.Add(MergeItem(prescription));
@@ -431,6 +437,11 @@ namespace TortabexServer
                     && (page.PrescriptionId == null || IsReady(mPrescriptions[page.PrescriptionId])))
                 {
                     finish.Add(id);
+                    if (prescription != null)
+                    {
+                        // Delivered in a reply: its pages are archived now.
+                        merge.Add(MergeItem(prescription));
+                    }
                 }
             }
             return Reply.Ok(new { qrList, finish, merge });
@@ -634,7 +645,7 @@ namespace TortabexServer
 
         /// <summary>
         /// Multipart with the file as "log" (zip), "nsipsFile" (txt) or "file"; the text fields are
-        /// kept with it.
+        /// kept with it. A log's date leaves LogDates, so poll stops asking for it.
         /// </summary>
         private Reply UploadLog(Call call)
         {
@@ -649,6 +660,10 @@ namespace TortabexServer
                 log.Fields[field.Name] = field.Text;
             }
             mLogs.Add(log);
+            if (log.Fields.TryGetValue("date", out string date))
+            {
+                LogDates?.Remove(date);
+            }
             return Reply.Ok(new { result = true, errorMessage = "" });
         }
 

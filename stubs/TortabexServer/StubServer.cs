@@ -14,7 +14,7 @@ namespace TortabexServer
     /// <summary>
     /// Stand-in for the Tortabex server on System.Net.HttpListener, loopback only. Every API call
     /// answers HTTP 200 with {"code","msg","result"} (code 200 = ok). An unknown or logged-out
-    /// token gets HTTP 401; an expired one gets code 402. All state is in memory and guarded by
+    /// token gets HTTP 401; an expired or refreshed one gets code 402. All state is in memory and guarded by
     /// one lock, so handlers run one at a time.
     /// </summary>
     public partial class StubServer : IDisposable
@@ -69,7 +69,8 @@ namespace TortabexServer
         public string Maintenance { get; set; }
 
         /// <summary>
-        /// Dates (as the client expects them) for which poll asks the client to upload its logs.
+        /// Dates (as the client expects them) for which poll asks the client to upload its logs; a
+        /// date leaves once its log has arrived.
         /// </summary>
         public List<string> LogDates { get; set; } = new List<string>();
 
@@ -263,7 +264,7 @@ namespace TortabexServer
                             WriteJson(context, 401, Reply.Fail(401, "認証されていません。再度ログインしてください。"));
                             return;
                         }
-                        if (DateTime.Now - session.IssuedAt > TokenLifetime)
+                        if (session.Refreshed || DateTime.Now - session.IssuedAt > TokenLifetime)
                         {
                             WriteJson(context, 200, Reply.Fail(402, "トークンの有効期限が切れました。"));
                             return;

@@ -9,6 +9,9 @@
  *                       int stride, int *rInt, int *rotaionNum, unsigned char *imageResult,
  *                       int *destWidth, int *destHeight, int isDebug);
  * HanldeImgPath (model-file based, no caller) is not provided.
+ * rotaionNum: -2 no usable page, 0 upright (or no symbol), 1/2/3 the page was turned (the first
+ * symbol's zbar orientation); then imageResult holds the upright page as packed BGR rows of
+ * destWidth x destHeight.
  */
 #include <pthread.h>
 #include <stdio.h>
@@ -92,16 +95,39 @@ static int is_blank(const unsigned char *g, size_t n)
     return ink < n / 10000 + 16;
 }
 
+/* Writes the page turned back upright into out as packed BGR rows. turns is the symbol's zbar
+ * orientation: 1 read top to bottom (the page turned a quarter clockwise), 2 upside down, 3 read
+ * bottom to top. out may be the input array itself, so the page is copied first. */
+static int upright(const unsigned char *src, int pitch, int bpp, int w, int h, int turns,
+                   unsigned char *out, int *dw, int *dh)
+{
+    unsigned char *copy = malloc((size_t)pitch * h);
+    if (!copy)
+        return 0;
+    memcpy(copy, src, (size_t)pitch * h);
+    int ow = turns == 2 ? w : h, oh = turns == 2 ? h : w;
+    for (int y = 0; y < oh; y++)
+        for (int x = 0; x < ow; x++) {
+            int sx = turns == 1 ? w - 1 - y : turns == 2 ? w - 1 - x : y;
+            int sy = turns == 1 ? x : turns == 2 ? h - 1 - y : h - 1 - x;
+            memcpy(out + ((size_t)y * ow + x) * 3, copy + (size_t)sy * pitch + (size_t)sx * bpp, 3);
+        }
+    free(copy);
+    if (dw) *dw = ow;
+    if (dh) *dh = oh;
+    return 1;
+}
+
 char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height, int stride,
                     int *rInt, int *rotaionNum, unsigned char *imageResult,
                     int *destWidth, int *destHeight, int isDebug)
 {
-    (void)isRegQr; (void)imageResult;
+    (void)isRegQr;
     char *out;
     pthread_mutex_lock(&lock);
 
-    /* Rotation 0: the page is used as it came. The caller then compresses its own bitmap and
-     * never reads imageResult (which is the very same array as imageData), so it is left as is. */
+    /* Rotation 0 until a turned symbol is found: the caller then compresses its own bitmap and
+     * never reads imageResult (which is the very same array as imageData). */
     if (rotaionNum) *rotaionNum = 0;
     if (destWidth) *destWidth = width;
     if (destHeight) *destHeight = height;
@@ -175,6 +201,11 @@ char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height
                         i, f[i].top, f[i].left, len);
         }
         out = set_result(joined, joined ? off : 0, rInt);
+        int turns = f && k > 0 ? (int)zbar_symbol_get_orientation(f[0].sym) : 0;
+        if (turns > 0 && bpp >= 3 && imageResult && (size_t)pitch * height >= n * 3
+            && upright(imageData, pitch, bpp, width, height, turns, imageResult, destWidth, destHeight)
+            && rotaionNum)
+            *rotaionNum = turns;
         free(joined);
         free(f);
     } else {

@@ -65,10 +65,11 @@ namespace Tortabex.Tests
         }
 
         [Fact]
-        public void FastPollDeliversByModeAndKeepsWhatCouldNotBeSaved()
+        public void FastPollFinishesRepliedResultsAndListedOnesAreDeliveredByMode()
         {
             string output = Path.Combine(mDir, "out");
             Directory.CreateDirectory(output);
+            GlobalValues.OutputDirPath = output;
             GlobalValues.JahisOutput = 1;
             GlobalValues.JahisData = -1;
             GlobalValues.JahisIndex = -1;
@@ -79,28 +80,28 @@ namespace Tortabex.Tests
             OCRRegService.Instance.StartQRListTimer();
             try
             {
-                // Index mode: the text file is written, the pages archived, the id acknowledged.
-                GlobalValues.OutputDirPath = output;
-                string saved = Register();
-                Assert.True(Polled(saved));
-                // (Results of other tests' scans may come in the same replies.)
-                var rx = mFixture.Server.Prescriptions.Single(p => p.Id == saved);
-                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Path.Combine(output, rx.TxtName)));
+                // A result the apply reply carried is not listed again: the poll acknowledges its
+                // id as finished and archives its pages, and writes no second text file.
+                string replied = Register();
+                Assert.True(Polled(replied));
+                var rx = mFixture.Server.Prescriptions.Single(p => p.Id == replied);
+                Assert.False(File.Exists(Path.Combine(output, rx.TxtName)));
                 Assert.Contains(Directory.GetFiles(GlobalValues.PreZipDirPath, "*.zip", SearchOption.AllDirectories), f => f.EndsWith(Path.DirectorySeparatorChar + rx.Id + ".zip"));
 
-                // A text file that can't be written is not acknowledged: the id stays.
+                // A listed result is written as text and acknowledged; one that can't be written is not.
+                Func<FloatQRViewModel> listed = () => new FloatQRViewModel { id = Guid.NewGuid().ToString("N"), qrContent = kJahis, filename = Guid.NewGuid().ToString("N") + ".txt", patientName = "山田太郎" };
+                FloatQRViewModel saved = listed();
+                Assert.Equal(new[] { saved.id }, OCRRegService.Instance.HandleQRListResponse(new List<FloatQRViewModel> { saved }));
+                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Path.Combine(output, saved.filename)));
                 GlobalValues.OutputDirPath = Path.Combine(mDir, "missing");
-                string unsaved = Register();
-                Assert.False(Polled(unsaved));
-                TaskIdUtils.Delete(new List<string> { unsaved });
+                Assert.Empty(OCRRegService.Instance.HandleQRListResponse(new List<FloatQRViewModel> { listed() }));
 
-                // QR mode: the result becomes a card.
+                // QR mode: the result becomes a card whose symbol carries the Shift_JIS of the
+                // content, as read by the program.
                 GlobalValues.QRIndexMode = 0;
-                string shown = Register();
-                Assert.True(Polled(shown));
-                FloatQRViewModel card = cards.Single(c => c.id == shown);
-                Assert.Equal("山田太郎", card.patientName);
-                // The card's symbol carries the Shift_JIS of the content, as read by the program.
+                FloatQRViewModel shown = listed();
+                Assert.Equal(new[] { shown.id }, OCRRegService.Instance.HandleQRListResponse(new List<FloatQRViewModel> { shown }));
+                FloatQRViewModel card = cards.Single(c => c.id == shown.id);
                 Type reader = typeof(OCRRegService).Assembly.GetType("Tortabex.Service.QRDeteRegService");
                 reader.GetMethod("InitDll").Invoke(null, null);
                 using (var symbol = new Bitmap(Image.FromStream(new MemoryStream(card.CreateQRPng()))))

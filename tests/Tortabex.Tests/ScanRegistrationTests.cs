@@ -70,6 +70,16 @@ namespace Tortabex.Tests
             StoredPrescription rx = mServer.Prescriptions.Single(p => p.Id == id);
             Assert.Equal(text, rx.QrContent);
             Assert.Equal(text + Environment.NewLine, File.ReadAllText(Path.Combine(mOutput, rx.TxtName), Sjis));
+
+            // A page turned by 90° is uploaded upright: portrait, its QR back at the top right.
+            // (Turned as a 32bpp copy: libgdiplus crashes turning a 24bpp bitmap.)
+            Drop("turned.PNG", path => { using (Bitmap page = Page(text)) using (var turned = new Bitmap(page)) { turned.RotateFlip(RotateFlipType.Rotate90FlipNone); turned.Save(path, ImageFormat.Png); } });
+            string turned = WaitFor(() => mServer.Files.FirstOrDefault(f => f.OriginFileName == "turned.PNG")).FileId;
+            using (var uploaded = new Bitmap(new MemoryStream(WaitFor(() => mServer.GetPageImage(turned)))))
+            {
+                Assert.Equal(new Size(1240, 1754), uploaded.Size);
+                Assert.True(uploaded.GetPixel(1240 - 80 - 16 - 2, 80 + 16 + 2).GetBrightness() < 0.5f);
+            }
         }
 
         /// <summary>

@@ -41,6 +41,13 @@ namespace Tortabex.Tests
                 Assert.Equal(200, response.code);
                 Assert.Equal("P001", response.result.pharmacy_id);
                 Assert.NotEqual(oldToken, GlobalValues.TokenStr);
+
+                // A call still carrying the refreshed token, as one made at the same time, is
+                // refreshed again and repeated instead of ending the session.
+                mFixture.Server.TokenLifetime = TimeSpan.FromHours(2);
+                GlobalValues.TokenStr = oldToken;
+                Assert.Equal(200, NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result.code);
+                Assert.NotEqual(oldToken, GlobalValues.TokenStr);
             }
             finally
             {

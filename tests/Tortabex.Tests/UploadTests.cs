@@ -157,11 +157,15 @@ namespace Tortabex.Tests
                 Assert.Equal(head.Length, log.Read(head, 0, head.Length));
             }
             int before = mFixture.Server.LogUploads.Count;
+            mFixture.Server.LogDates = new List<string> { "1999-01-01", today };
 
-            Utils.UploadLogFiles(new List<string> { "1999-01-01", today });
+            Utils.UploadLogFiles(mFixture.Server.LogDates.ToList());
 
             StoredLog upload = mFixture.Server.LogUploads.Skip(before).Single();
             Assert.Equal(today, upload.Fields["date"]);
+            // Only the date whose log arrived is no longer asked for.
+            Assert.Equal(new[] { "1999-01-01" }, mFixture.Server.LogDates);
+            mFixture.Server.LogDates.Clear();
             using (var zip = new ZipFile(new MemoryStream(upload.Data)))
             {
                 byte[] zipped = new byte[head.Length];

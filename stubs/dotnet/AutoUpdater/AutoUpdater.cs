@@ -1,6 +1,6 @@
 // Stand-in for the AutoUpdater.NET library (namespace AutoUpdaterDotNET), written for Tortabex from
 // its callers. It has only the members this program calls: AutoUpdater.Start(appcastUrl),
-// AutoUpdater.CheckForUpdateEvent, AutoUpdater.InstalledVersion, AutoUpdater.Mandatory,
+// AutoUpdater.CheckForUpdateEvent, AutoUpdater.InstalledVersion,
 // AutoUpdater.DownloadUpdate(args), and UpdateInfoEventArgs with Mandatory.Value.
 // It shows no window of its own: the program's CheckForUpdateEvent handler decides what to show.
 // The appcast is XML of the form
@@ -83,19 +83,15 @@ namespace AutoUpdaterDotNET
             }
         }
 
-        /// <summary>When true, every update found is reported as mandatory.</summary>
-        public static bool Mandatory { get; set; }
-
         /// <summary>Reads the appcast at the given URL on a background thread, then raises CheckForUpdateEvent.</summary>
         public static void Start(string appCast)
         {
             SynchronizationContext context = SynchronizationContext.Current;
             Version installed = InstalledVersion;
-            bool forceMandatory = Mandatory;
 
             var worker = new Thread(() =>
             {
-                UpdateInfoEventArgs args = Check(appCast, installed, forceMandatory);
+                UpdateInfoEventArgs args = Check(appCast, installed);
                 CheckForUpdateEventHandler handler = CheckForUpdateEvent;
                 if (handler == null)
                 {
@@ -169,7 +165,7 @@ namespace AutoUpdaterDotNET
             }
         }
 
-        private static UpdateInfoEventArgs Check(string appCast, Version installed, bool forceMandatory)
+        private static UpdateInfoEventArgs Check(string appCast, Version installed)
         {
             var args = new UpdateInfoEventArgs { InstalledVersion = installed };
             try
@@ -205,7 +201,7 @@ namespace AutoUpdaterDotNET
                 string mandatory = Text(item, "mandatory");
                 bool feedMandatory;
                 bool.TryParse(mandatory, out feedMandatory);
-                args.Mandatory.Value = feedMandatory || forceMandatory;
+                args.Mandatory.Value = feedMandatory;
 
                 Version current = Version.Parse(version);
                 args.IsUpdateAvailable = installed == null || Normalize(current) > Normalize(installed);
