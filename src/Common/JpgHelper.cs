@@ -23,17 +23,11 @@ namespace Tortabex.Common
         }
 
         /// <summary>
-        /// A copy of the image, so the caller may dispose the source. GDI+ gives the copy the
-        /// screen's 96 dpi; libgdiplus leaves it at 0, which HandleImg's Byte2Bitmap can't set.
+        /// A copy of the image, so the caller may dispose the source.
         /// </summary>
         public static Bitmap GetBitmapFromImage(Image img)
         {
-            Bitmap copy = new Bitmap(img);
-            if (copy.HorizontalResolution <= 0 || copy.VerticalResolution <= 0)
-            {
-                copy.SetResolution(96, 96);
-            }
-            return copy;
+            return new Bitmap(img);
         }
 
         /// <summary>

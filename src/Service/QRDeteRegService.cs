@@ -284,7 +284,9 @@ namespace Tortabex.Service
         public static Bitmap Byte2Bitmap(byte[] data, int width, int height, float horRes, float verRes)
         {
             Bitmap bmp = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            bmp.SetResolution(horRes, verRes);
+            // libgdiplus gives a copied bitmap 0 dpi, which SetResolution refuses.
+            if (horRes > 0 && verRes > 0)
+                bmp.SetResolution(horRes, verRes);
             Rectangle Rectangle = new Rectangle(0, 0, bmp.Width, bmp.Height);
             BitmapData bmpData = bmp.LockBits(Rectangle, ImageLockMode.ReadWrite, bmp.PixelFormat);
             IntPtr Ptr = bmpData.Scan0;

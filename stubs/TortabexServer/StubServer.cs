@@ -14,8 +14,8 @@ namespace TortabexServer
     /// <summary>
     /// Stand-in for the Tortabex server on System.Net.HttpListener, loopback only. Every API call
     /// answers HTTP 200 with {"code","msg","result"} (code 200 = ok). An unknown or logged-out
-    /// token gets HTTP 401; an expired or refreshed one gets code 402. All state is in memory and guarded by
-    /// one lock, so handlers run one at a time.
+    /// token gets HTTP 401; an expired or refreshed one gets code 402. All state is in memory and
+    /// guarded by one lock, so handlers run one at a time.
     /// </summary>
     public partial class StubServer : IDisposable
     {
