@@ -12,7 +12,8 @@ namespace Tortabex
     public static class Config
     {
         /// <summary>
-        /// Domain in use; empty until login or device registration picks one of kUrlkDomains.
+        /// Domain in use; empty until login, device registration or the
+        /// launch's merchant info picks one of kUrlkDomains.
         /// </summary>
         public static string kDomain = "";
 

@@ -34,7 +34,6 @@ namespace Tortabex.Common
         /// </summary>
         public static void ToCredentialOrMainWindow()
         {
-            Config.kDomain = Config.kUrlDomain();
             string deviceId = PersistenceUtils.GetDeviceId();
             if (string.IsNullOrEmpty(deviceId))
             {
@@ -46,11 +45,31 @@ namespace Tortabex.Common
         }
 
         /// <summary>
-        /// Fills GlobalValues from the merchant settings. Null when the request failed.
+        /// Fills GlobalValues from the merchant settings. Null when the request failed. With no
+        /// domain chosen yet (a launch with a stored session), the candidates are tried in order,
+        /// as CredentialWindow does, and the first whose merchant info answers is kept; when none
+        /// answers, kDomain stays empty, so the next login probes again.
         /// </summary>
         public static MerchantResult LoadMerchantInfo()
         {
-            MerchantResult result = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result.result;
+            MerchantResult result = null;
+            if (string.IsNullOrEmpty(Config.kDomain))
+            {
+                foreach (string domain in Config.kUrlkDomains)
+                {
+                    Config.kDomain = domain;
+                    result = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result.result;
+                    if (result != null)
+                    {
+                        break;
+                    }
+                    Config.kDomain = "";
+                }
+            }
+            else
+            {
+                result = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result.result;
+            }
             if (result == null)
             {
                 return null;

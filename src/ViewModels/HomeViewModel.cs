@@ -81,6 +81,7 @@ namespace Tortabex.ViewModels
 
             //38残の枚数
             mService.RegTotalDelegate += new ShowRegTotalDelegate(RegTotalDelegate);
+            mService.ReloadPrescriptionNumModel();
         }
 
         //主要用来显示用的

@@ -13,8 +13,10 @@ namespace TortabexServer
     /// - a prescription (QR result) is made by apply with qrContent, or by uploadQr; its id is the
     ///   id the client sent (the first page). It is ready once all its pages are uploaded.
     /// - qrlist and poll return ready, undelivered prescriptions; noticeDownload marks them
-    ///   delivered. A prescription returned in an apply or uploadQr reply is delivered with it.
-    ///   Other pages, and such a prescription's id, are "finish" once its pages are uploaded.
+    ///   delivered. With the account's switch_qr_recognition 1 (its default), apply and uploadQr
+    ///   return the prescription in the reply, and it is delivered with it; with 0 they return
+    ///   none and it waits for the lists. Other pages, and the id of a prescription delivered in
+    ///   a reply, are "finish" once its pages are uploaded.
     /// - used sheets = sum of pageCount of all applies of the account.
     /// - NSIPS check: each non-empty line is a CSV record; a line starting "1," is the patient
     ///   record "1,&lt;patientId&gt;,&lt;patientName&gt;", every other line a data record. The text fails
@@ -266,7 +268,7 @@ namespace TortabexServer
             string qrContent = Str(call.Json, "qrContent");
             if (qrContent.Length > 1)
             {
-                qrResult = QrResult(SavePrescription(call.Account, file.TaskIds[0], qrContent, file.TaskIds.Take(1).ToList()));
+                qrResult = QrResult(call.Account, SavePrescription(call.Account, file.TaskIds[0], qrContent, file.TaskIds.Take(1).ToList()));
             }
             return Reply.Ok(new
             {
@@ -325,7 +327,7 @@ namespace TortabexServer
             {
                 include.Insert(0, first.TaskId);
             }
-            return Reply.Ok(new { qrResult = QrResult(SavePrescription(call.Account, first.TaskId, qrContent, include)) });
+            return Reply.Ok(new { qrResult = QrResult(call.Account, SavePrescription(call.Account, first.TaskId, qrContent, include)) });
         }
 
         /// <summary>
@@ -360,9 +362,14 @@ namespace TortabexServer
 
         /// <summary>
         /// The result as an apply or uploadQr reply carries it; returned, it counts as delivered.
+        /// With QR recognition off (switch_qr_recognition 0) none is returned.
         /// </summary>
-        private static object QrResult(StoredPrescription prescription)
+        private static object QrResult(Account account, StoredPrescription prescription)
         {
+            if (Setting(account, "switch_qr_recognition", 1) != 1)
+            {
+                return null;
+            }
             prescription.Delivered = true;
             return new { id = prescription.Id, qrContent = prescription.QrContent, txtName = prescription.TxtName };
         }

@@ -77,6 +77,9 @@ namespace Tortabex.Tests
             var cards = new List<FloatQRViewModel>();
             OCRRegService.AddFloatQRDelegate onCards = list => cards.AddRange(list);
             OCRRegService.Instance.FloatQRDelegate += onCards;
+            bool failed = false;
+            OCRRegService.AddToLogDelegate onLog = (file, time, message, patient) => failed |= message == I18nStrings.MainLogSaveTxtFalse;
+            OCRRegService.Instance.LogDelegate += onLog;
             OCRRegService.Instance.StartQRListTimer();
             try
             {
@@ -88,20 +91,31 @@ namespace Tortabex.Tests
                 Assert.False(File.Exists(Path.Combine(output, rx.TxtName)));
                 Assert.Contains(Directory.GetFiles(GlobalValues.PreZipDirPath, "*.zip", SearchOption.AllDirectories), f => f.EndsWith(Path.DirectorySeparatorChar + rx.Id + ".zip"));
 
-                // A listed result is written as text and acknowledged; one that can't be written is not.
-                Func<FloatQRViewModel> listed = () => new FloatQRViewModel { id = Guid.NewGuid().ToString("N"), qrContent = kJahis, filename = Guid.NewGuid().ToString("N") + ".txt", patientName = "山田太郎" };
-                FloatQRViewModel saved = listed();
-                Assert.Equal(new[] { saved.id }, OCRRegService.Instance.HandleQRListResponse(new List<FloatQRViewModel> { saved }));
-                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Path.Combine(output, saved.filename)));
+                // With QR recognition off the reply carries no result: the poll lists it, writes
+                // it as text and acknowledges it; one that can't be written is not acknowledged.
+                SetQRReg(0);
+                string listed = Register();
+                Assert.True(Polled(listed));
+                rx = mFixture.Server.Prescriptions.Single(p => p.Id == listed);
+                Assert.True(rx.Delivered);
+                Assert.Equal(kSjis.GetBytes(kJahis + Environment.NewLine), File.ReadAllBytes(Path.Combine(output, rx.TxtName)));
                 GlobalValues.OutputDirPath = Path.Combine(mDir, "missing");
-                Assert.Empty(OCRRegService.Instance.HandleQRListResponse(new List<FloatQRViewModel> { listed() }));
+                string unwritten = Register();
+                for (int i = 0; i < 50 && !failed; i++)
+                {
+                    Thread.Sleep(200);
+                }
+                Assert.True(failed);
+                Assert.Contains(unwritten, TaskIdUtils.GetTaskIds());
+                Assert.False(mFixture.Server.Prescriptions.Single(p => p.Id == unwritten).Delivered);
+                TaskIdUtils.Delete(new List<string> { unwritten });
 
                 // QR mode: the result becomes a card whose symbol carries the Shift_JIS of the
                 // content, as read by the program.
                 GlobalValues.QRIndexMode = 0;
-                FloatQRViewModel shown = listed();
-                Assert.Equal(new[] { shown.id }, OCRRegService.Instance.HandleQRListResponse(new List<FloatQRViewModel> { shown }));
-                FloatQRViewModel card = cards.Single(c => c.id == shown.id);
+                string shown = Register();
+                Assert.True(Polled(shown));
+                FloatQRViewModel card = cards.Single(c => c.id == shown);
                 Type reader = typeof(OCRRegService).Assembly.GetType("Tortabex.Service.QRDeteRegService");
                 reader.GetMethod("InitDll").Invoke(null, null);
                 using (var symbol = new Bitmap(Image.FromStream(new MemoryStream(card.CreateQRPng()))))
@@ -113,7 +127,18 @@ namespace Tortabex.Tests
             {
                 OCRRegService.Instance.StopQRListTimer();
                 OCRRegService.Instance.FloatQRDelegate -= onCards;
+                OCRRegService.Instance.LogDelegate -= onLog;
+                SetQRReg(1);
             }
+        }
+
+        /// <summary>
+        /// Saves switch_qr_recognition as the settings page does, and sets QRReg as login reads it.
+        /// </summary>
+        private static void SetQRReg(int value)
+        {
+            NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kUpdateMerchantInfo(), new Dictionary<string, object> { { "switch_qr_recognition", value } }).Wait();
+            GlobalValues.QRReg = value;
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Sockets;
 using Tortabex.Common;
 using Tortabex.Models;
 using Tortabex.Service;
@@ -41,7 +43,17 @@ namespace Tortabex.Tests
             DeviceModel device = NetworkApi<DeviceModel>.Instance.RequestData(Config.kDomain + Config.kGetDeviceIDUrl).Result.result;
             Assert.False(string.IsNullOrEmpty(device.deviceId));
 
+            // At launch with a stored session no domain is chosen: a dead first candidate is
+            // passed over and the one that answers is kept.
+            string domain = Config.kDomain;
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string dead = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
+            listener.Stop();
+            Config.kUrlkDomains = new[] { dead, domain };
+            Config.kDomain = "";
             MerchantResult merchant = Utils.LoadMerchantInfo();
+            Assert.Equal(domain, Config.kDomain);
             Assert.Equal("P001", merchant.pharmacy_id);
             Assert.Same(merchant, GlobalValues.MerchantModel);
             Assert.Equal(merchant.setting.path_source ?? "", GlobalValues.InputDirPath);
