@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using Tortabex.Common;
 using Tortabex.Models;
 using Tortabex.Service;
@@ -46,11 +44,7 @@ namespace Tortabex.Tests
             // At launch with a stored session no domain is chosen: a dead first candidate is
             // passed over and the one that answers is kept.
             string domain = Config.kDomain;
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string dead = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
-            Config.kUrlkDomains = new[] { dead, domain };
+            Config.kUrlkDomains = new[] { $"http://127.0.0.1:{ServerFixture.FreePort()}", domain };
             Config.kDomain = "";
             MerchantResult merchant = Utils.LoadMerchantInfo();
             Assert.Equal(domain, Config.kDomain);
