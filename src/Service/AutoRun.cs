@@ -126,7 +126,7 @@ namespace Tortabex.Service
             }
             catch (Exception ex)
             {
-                var aa = ex.Message;
+                Tortabex.Common.Utils.UploadHandleError("AutoRun", "CreateShortcut", ex);
             }
             return false;
         }

@@ -90,9 +90,9 @@ namespace Tortabex.Service
         private async Task<WebResponse<T>> ExecuteFunc(Func<Task<WebResponse<T>>> target, int retryCount, int retryDelayMs, int current)
         {
             Console.WriteLine("--- Retry中 执行请求,当前次 ={0} 时间为 = {1}", current, DateTime.Now.ToUniversalTime().ToString());
-            // The request runs to completion synchronously before the code is inspected, so this
-            // call holds its thread for the whole attempt.
-            var response = target.Invoke().GetAwaiter().GetResult();
+            // The attempt and the wait before the next one are awaited, so the calling thread is
+            // not held while they run.
+            var response = await target.Invoke().ConfigureAwait(false);
             // Only kRetryCode triggers another attempt. With retryCount = 3, target runs at most 4
             // times: the first call plus 3 retries, each after a retryDelayMs wait. After the 4th
             // failure, 3 - 3 <= 0, and the caller gets kErrorBackCode.
@@ -105,8 +105,7 @@ namespace Tortabex.Service
                 }
                 current++;
                 Console.WriteLine("再次执行--- 返回的是 kRetryCode， {0} 等待{1}毫秒", current, retryDelayMs);
-                // Thread.Sleep blocks the calling thread for the delay instead of yielding it.
-                System.Threading.Thread.Sleep(retryDelayMs);
+                await Task.Delay(retryDelayMs).ConfigureAwait(false);
                 Console.WriteLine("等待完毕，继续执行-------  ");
                 return await ExecuteFunc(target, retryCount, retryDelayMs, current);
             }
@@ -156,29 +155,26 @@ namespace Tortabex.Service
                 }
                 jsonContent = new StringContent(contentJson);
                 jsonContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, url) { Content = jsonContent };
                 // The URL is matched exactly here, so a query string or trailing slash skips the
                 // staleness headers.
                 if (url == Config.kAsyncListURL())
                 {
                     if (par != null && par.ContainsKey("historyFlag"))
                     {
-                        // Add on DefaultRequestHeaders appends a value instead of replacing it, so
-                        // the old value is removed first. These headers sit on the shared client
-                        // and stay on every later request from it until they are replaced.
-                        httpClient.DefaultRequestHeaders.Remove("HistoryTimestamp");
-                        httpClient.DefaultRequestHeaders.Add("HistoryTimestamp", ListTimestampUtils.GetHistoryTimestamp());
+                        // The stamp goes on this request alone, not on the shared client, so no
+                        // other request carries it.
+                        request.Headers.Add("HistoryTimestamp", ListTimestampUtils.GetHistoryTimestamp());
                     }
                     else
                     {
-                        httpClient.DefaultRequestHeaders.Remove("HomeTimestamp");
-                        httpClient.DefaultRequestHeaders.Add("HomeTimestamp", ListTimestampUtils.GetHomeTimestamp());
+                        request.Headers.Add("HomeTimestamp", ListTimestampUtils.GetHomeTimestamp());
                     }
 
                 }
                 else if (url == Config.kAsyncDetailURL())
                 {
-                    httpClient.DefaultRequestHeaders.Remove("PreDetailTimestamp");
-                    httpClient.DefaultRequestHeaders.Add("PreDetailTimestamp", ListTimestampUtils.GetDetailTimestamp());
+                    request.Headers.Add("PreDetailTimestamp", ListTimestampUtils.GetDetailTimestamp());
 
                 }
                 else if (url.Contains(Config.kLoginURL))
@@ -194,7 +190,7 @@ namespace Tortabex.Service
 
                 // ConfigureAwait(false) lets the rest of this method resume on a pool thread, so
                 // nothing after this point may touch WPF objects directly.
-                responseMessage = await httpClient.PostAsync(url, jsonContent)
+                responseMessage = await httpClient.SendAsync(request)
                  .ConfigureAwait(false);
                 // The list reply is stale when the timestamp this request carried sorts before the
                 // one now stored, because a newer list request has updated it since. For example,

@@ -29,10 +29,12 @@ namespace Tortabex.Service
         /// <summary>
         /// Creation timestamp of the newest file queued so far; only files created strictly later
         /// are picked up. It advances when files are queued, before their uploads finish, so later
-        /// scans never queue a file again, even if its upload failed.
+        /// scans never queue a file again, even if its upload failed. A file found locked is queued
+        /// again by its upload task.
         /// </summary>
         static long mUploadedTimestamp = 0;
         static string mNsipsPath = "";
+        static readonly object mScanLock = new object();
 
 
         /// <summary>
@@ -84,7 +86,7 @@ namespace Tortabex.Service
 
         /// <summary>
         /// AutoReset stays true, so Elapsed fires every 5 s on a thread-pool thread even while an
-        /// earlier scan is still running.
+        /// earlier scan is still running; the handler then waits for that scan to end.
         /// </summary>
         private static void StartListenNspisDir()
         {
@@ -292,7 +294,10 @@ namespace Tortabex.Service
         /// </summary>
         static void NspisDirTimer1_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            GetDataFilesAndUpload();
+            lock (mScanLock)
+            {
+                GetDataFilesAndUpload();
+            }
         }
         #endregion
 
@@ -388,6 +393,13 @@ namespace Tortabex.Service
                 catch (IOException iOException) {
 
                     Utils.UploadHandleError("Check again，{0} This file is using", fileInfo.Name, iOException);
+                    // A file still being written is locked. The mark has passed it, so it is
+                    // queued again after a short wait; a file that is gone is not.
+                    if (!(iOException is FileNotFoundException))
+                    {
+                        TaskDelay().Wait();
+                        AddToTaskQueue(new FileInfo(fileInfo.FullName));
+                    }
                 }
                 
 
@@ -419,19 +431,25 @@ namespace Tortabex.Service
         #region 异常标志处理
         /// <summary>
         /// Holds NsipsErrorViewModel or NoEndFlagViewModel items waiting for display. Upload
-        /// threads add to it, and the UI thread drains it.
+        /// threads add to it, and the UI thread drains it, each under a lock on the list.
         /// </summary>
         static List<Object> ErrorNsipsEndFlagList = new List<object>();
 
 
         public static void AddNsipsErrorModelList(NsipsErrorViewModel model)
         {
-            ErrorNsipsEndFlagList.Add(model);
+            lock (ErrorNsipsEndFlagList)
+            {
+                ErrorNsipsEndFlagList.Add(model);
+            }
             AddModelToQRImgList();
         }
         public static void AddNoEndFlagList(NoEndFlagViewModel model)
         {
-            ErrorNsipsEndFlagList.Add(model);
+            lock (ErrorNsipsEndFlagList)
+            {
+                ErrorNsipsEndFlagList.Add(model);
+            }
             AddModelToQRImgList();
         }
         
@@ -455,8 +473,13 @@ namespace Tortabex.Service
 
                 if (ErrorNsipsEndFlagList.Count > 0 && errorWindow.GetPanelChildrenCount() < 3)
                 {
-                    Object errorViewModel = ErrorNsipsEndFlagList.First();
-                    ErrorNsipsEndFlagList.RemoveAt(0);
+                    Object errorViewModel;
+                    // Only the UI thread removes, so the count checked above still holds.
+                    lock (ErrorNsipsEndFlagList)
+                    {
+                        errorViewModel = ErrorNsipsEndFlagList.First();
+                        ErrorNsipsEndFlagList.RemoveAt(0);
+                    }
 
                     if (errorWindow != null)
                     {

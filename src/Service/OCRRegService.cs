@@ -87,7 +87,6 @@ namespace Tortabex.Service
                 Task.Run(() => RemoveFileInInputDir());
             };
             mDeleteTimer.Start();
-            isServiceStaring = false;
         }
 
         /// <summary>
@@ -807,8 +806,8 @@ namespace Tortabex.Service
 
         /// <summary>
         /// Queues one input file. The callback runs after handling and deletes the source when
-        /// PdfDelete is 0; when it is 1, RemoveFileInInputDir removes it later. A file that is gone
-        /// is not queued.
+        /// PdfDelete is 0 and the file was handled, so a file that was not registered stays; when
+        /// PdfDelete is 1, RemoveFileInInputDir removes it later. A file that is gone is not queued.
         /// </summary>
         void AddToPreFileTaskQueue(System.IO.FileInfo fileInfo)
         {
@@ -824,7 +823,7 @@ namespace Tortabex.Service
                 Console.WriteLine("【OCRRegService】AddToTaskQueue，callBack result is， " + res + " ");
                 Utils.LoggerDebug("SplitApplyAndUpload finish, path is " + fileInfo.FullName);
                 // 删除 pdf
-                if (GlobalValues.PdfDelete == 0)
+                if (GlobalValues.PdfDelete == 0 && ((Task<bool>)model.Tasks).Result)
                 {
                     try
                     {
@@ -847,31 +846,32 @@ namespace Tortabex.Service
         /// 开始处理监测到的文件
         /// </summary>
         /// <param name="fileInfo">File info.</param>
-        Task HanldeWatchedFile(System.IO.FileInfo fileInfo)
+        Task<bool> HanldeWatchedFile(System.IO.FileInfo fileInfo)
         {
-            return new Task(() =>
+            return new Task<bool>(() =>
             {
+                bool handled = false;
                 try
                 {
                     var path = GlobalValues.InputDirPath;
                     if (path == null || path.Length == 0)
                     {
-                        return;
+                        return false;
                     }
                     var checkOutputResult = Utils.CheckOutputDir(GlobalValues.OutputDirPath);
                     if (!String.IsNullOrEmpty(checkOutputResult))
                     {
-                        return;
+                        return false;
                     }
                     if (fileInfo == null)
                     {
                         LogDelegate?.Invoke("", Utils.GetCurrentTime(), I18nStrings.ErrorFileNameEmptyTip);
-                        return;
+                        return false;
                     }
                     if (!fileInfo.Exists)
                     {
                         LogDelegate?.Invoke("", Utils.GetCurrentTime(), I18nStrings.DetailFileNoExits);
-                        return;
+                        return false;
                     }
                     Utils.GetCpuMemNow("Start hanlde one file,Name is " + fileInfo.Name);
                     if (SupportPNGFormatList.Contains(fileInfo.Extension.ToLower()))
@@ -880,20 +880,20 @@ namespace Tortabex.Service
                         System.Drawing.Bitmap img = JpgHelper.HandleImgWithPathThan(fileInfo.FullName);
                         if (img != null)
                         {
-                            OneImgRegApplyUploadWithImgData(fileInfo, img);
+                            handled = OneImgRegApplyUploadWithImgData(fileInfo, img);
                         }
                         Utils.GetCpuMemNow("End handle img, Name is " + fileInfo.Name);
                     }
                     else if (TiffFormat.Contains(fileInfo.Extension.ToLower()))
                     {
                         Utils.GetCpuMemNow("Start handle tiff, Name is " + fileInfo.Name);
-                        TiffSpliteApplyRegUpload(fileInfo);
+                        handled = TiffSpliteApplyRegUpload(fileInfo);
                         Utils.GetCpuMemNow("Start handle tiff,Name is " + fileInfo.Name);
                     }
                     else
                     {
                         Utils.GetCpuMemNow("Start handle pdf, Name is " + fileInfo.Name);
-                        PDFSpliteApplyRegUpload(fileInfo);
+                        handled = PDFSpliteApplyRegUpload(fileInfo);
                         Utils.GetCpuMemNow("End handle pdf, Name is " + fileInfo.Name + " ");
                     }
                 }
@@ -902,7 +902,7 @@ namespace Tortabex.Service
                     Console.WriteLine("SplitApplyAndUpload Error {0}", e.ToString());
                     Utils.UploadHandleError("HomeViewModel", "SplitApplyAndUpload", e);
                 }
-
+                return handled;
             });
         }
 
@@ -1483,6 +1483,7 @@ namespace Tortabex.Service
         /// <param name="filePath">File path.</param>
         public Bitmap PDFToBitmap(String filePath)
         {
+            Spire.Pdf.PdfDocument doc = null;
             try
             {
                 if (String.IsNullOrEmpty(filePath))
@@ -1498,7 +1499,7 @@ namespace Tortabex.Service
                     return null;
                 }
                 var now = DateTime.Now;
-                Spire.Pdf.PdfDocument doc = new Spire.Pdf.PdfDocument(filePath);
+                doc = new Spire.Pdf.PdfDocument(filePath);
                 if (doc.Pages.Count != 1)
                 {
                     return null;
@@ -1516,6 +1517,11 @@ namespace Tortabex.Service
             {
                 Utils.UploadHandleError("Utils", "PDFToBitmap", e);
                 return null;
+            }
+            finally
+            {
+                // A document still open after a return or a throw above is closed here.
+                doc?.Dispose();
             }
         }
 
@@ -1713,13 +1719,15 @@ namespace Tortabex.Service
                                 }
 
                                 // The handler is added to the shared queue callback and reacts
-                                // only to this file's fileId. When the queue reports the file,
-                                // UploadQuery is polled until the server reports nothing missing
-                                // or the id leaves the task dictionary.
-                                UploadTaskQueue.Instance.CallBack += (String fileId) =>
+                                // only to this file's fileId, removing itself then. When the queue
+                                // reports the file, UploadQuery is polled until the server reports
+                                // nothing missing or the id leaves the task dictionary.
+                                Action<string> uploadedCallBack = null;
+                                uploadedCallBack = (String fileId) =>
                                 {
                                     if (fileId == applyResult.fileId)
                                     {
+                                        UploadTaskQueue.Instance.CallBack -= uploadedCallBack;
                                         Utils.LoggerDebug($"【OCRRegService】PDFSpliteApplyRegUpload，Start upload query. FileId is {applyResult.fileId}");
                                         bool isContinue = false;
                                         while (!isContinue && TaskIdUtils.IsInDic(applyResult.fileId))
@@ -1729,6 +1737,7 @@ namespace Tortabex.Service
                                         Utils.LoggerDebug($"【OCRRegService】PDFSpliteApplyRegUpload，After query, all the files were uploaded successfully .FileId is {applyResult.fileId}");
                                     }
                                 };
+                                UploadTaskQueue.Instance.CallBack += uploadedCallBack;
 
                             }
                         }
@@ -1745,6 +1754,7 @@ namespace Tortabex.Service
 
         public bool PDFSpliteApplyRegUpload(FileInfo fileInfo)
         {
+            PdfSharp.Pdf.PdfDocument inputDocument = null;
             try
             {
                 if (fileInfo == null)
@@ -1759,7 +1769,7 @@ namespace Tortabex.Service
                 {
                     return false;
                 }
-                var inputDocument = ExecuteSplitPdfFunc(() =>
+                inputDocument = ExecuteSplitPdfFunc(() =>
                 {
                     return PdfReaderOpenPdf(fileInfo);
                 });
@@ -1944,11 +1954,13 @@ namespace Tortabex.Service
                                         }
                                     }
                                     Console.WriteLine("Finish for ,add callback");
-                                    // Queue中任务的回调
-                                    UploadTaskQueue.Instance.CallBack += (String fileId) =>
+                                    // Queue中任务的回调; it removes itself once its file is reported.
+                                    Action<string> uploadedCallBack = null;
+                                    uploadedCallBack = (String fileId) =>
                                     {
                                         if (fileId == applyResult.fileId)
                                         {
+                                            UploadTaskQueue.Instance.CallBack -= uploadedCallBack;
                                             Console.WriteLine("【OCRRegService】PDFSpliteApplyRegUpload，fileId = " + fileId + " ，Queue中的全部上传完毕");
                                             Utils.LoggerDebug($"【OCRRegService】PDFSpliteApplyRegUpload，Start upload query. FileId is {applyResult.fileId}");
                                             bool isContinue = false;
@@ -1959,6 +1971,7 @@ namespace Tortabex.Service
                                             Utils.LoggerDebug($"【OCRRegService】PDFSpliteApplyRegUpload，After query, all the files were uploaded successfully .FileId is {applyResult.fileId}");
                                         }
                                     };
+                                    UploadTaskQueue.Instance.CallBack += uploadedCallBack;
                                     // 放在所有文件做完后处理
                                     DirectoryInfo directoryInfo = new DirectoryInfo(currentDirPath);// 当存在切割文件和图片时，仅删除，原分割的文件，保留原分割
                                     // The per-file split folder is removed only when it is empty
@@ -1995,6 +2008,7 @@ namespace Tortabex.Service
             catch (Exception e)
             {
                 Utils.UploadHandleError("Utils", "SplitPDF ERROR ,the filePath is " + fileInfo.FullName, e);
+                inputDocument?.Dispose();
                 CopyOriginPdfToQuesDir(fileInfo.FullName, 3);
                 return false;
             }
@@ -2223,7 +2237,8 @@ namespace Tortabex.Service
                 Dictionary<string, dynamic> qrPar = new Dictionary<string, dynamic>(){
                             { "id", uploadModel.id},{ "qrContent", uploadModel.jahisValue}, { "include", uploadModel.include }
                         };
-                UploadQR(qrPar, uploadModel); // 遍历一遍，取出merge的结果，重新赋值给对象，然后上传，
+                // Awaited, so the result's id is set on the model before its image upload reads it.
+                UploadQR(qrPar, uploadModel).Wait(); // 遍历一遍，取出merge的结果，重新赋值给对象，然后上传，
             }
             Console.WriteLine($"【OCRRegService】UploadQRImgWithList  数量为{needMergeList.Count}，在Queue中开始按照顺序上传");
             //遍历一下，需要添加在QUeue中去执行SingleUpload（除了取出来的，其他都要上传)

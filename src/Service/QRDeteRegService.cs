@@ -92,7 +92,7 @@ namespace Tortabex.Service
                     string tmp = Encoding.ASCII.GetString(b);
                     // The text is kept only when it ends in NUL. A result without the terminator
                     // leaves sjText empty.
-                    if (resultStr.EndsWith(tmp))
+                    if (resultStr.EndsWith(tmp, StringComparison.Ordinal))
                     {
                         sjText = resultStr.Remove(resultStr.Length - 1, 1);
                     }
@@ -182,7 +182,7 @@ namespace Tortabex.Service
                             string resultStr = System.Text.Encoding.GetEncoding("shift_jis").GetString(jpgImg);
                             byte[] b = new byte[] { 0x00 };
                             string tmp = System.Text.Encoding.ASCII.GetString(b);
-                            if (resultStr.EndsWith(tmp))
+                            if (resultStr.EndsWith(tmp, StringComparison.Ordinal))
                             {
                                 sjText = resultStr.Remove(resultStr.Length - 1, 1);
                             }
@@ -265,6 +265,11 @@ namespace Tortabex.Service
                     System.Runtime.InteropServices.Marshal.Copy(Ptr, BGRValues, 0, bytes);
                     bmp.UnlockBits(bmpData);
                     stride = bmpData.Stride;
+                    // A converted copy belongs to this method; the source stays with the caller.
+                    if (bmp != sourBmp)
+                    {
+                        bmp.Dispose();
+                    }
                     return BGRValues;
                 }
                 stride = 0;

@@ -48,7 +48,7 @@ namespace Tortabex.Service
 
 
             //执行
-            if (target.Invoke().GetAwaiter().GetResult())
+            if (await target.Invoke().ConfigureAwait(false))
             {
                 return true;
             }
@@ -70,21 +70,21 @@ namespace Tortabex.Service
                 //第一次等待5秒，之后重试
                 case 1:
                     Console.WriteLine("刷新token中 再次执行--- 返回的是 kRetryCode ，  1等待5秒");
-                    Thread.Sleep(5 * 1000);
+                    await Task.Delay(5 * 1000).ConfigureAwait(false);
                     break;
 
                 //第二次等待10秒，之后重试
                 case 2:
 
                     Console.WriteLine("刷新token中 再次执行--- 返回的是 kRetryCode， 2等待10秒 ");
-                    Thread.Sleep(10 * 1000);
+                    await Task.Delay(10 * 1000).ConfigureAwait(false);
                     break;
 
                 //第三次等待20秒，之后重试
                 case 3:
 
                     Console.WriteLine("刷新token中  再次执行--- 返回的是 kRetryCode， 3 等待20秒 ");
-                    Thread.Sleep(20 * 1000);
+                    await Task.Delay(20 * 1000).ConfigureAwait(false);
                     break;
 
                 // Attempts after the third retry run without a wait. This only happens if
@@ -103,14 +103,15 @@ namespace Tortabex.Service
         {
             return Task.Run(() =>
             {
-
+                HttpClient httpClient = null;
                 try
                 {
                     Console.WriteLine("20. Start-RefreashTokenRequest - -origin token = {0}", GetLastString(GlobalValues.TokenStr));
                     StringContent stringContent = new StringContent("");
                     stringContent.Headers.ContentType = new MediaTypeHeaderValue("application/json");
-                    // A new HttpClient is created for each attempt, with a 30-second timeout.
-                    HttpClient httpClient = new HttpClient();
+                    // A new HttpClient is created for each attempt, with a 30-second timeout, and
+                    // disposed after it.
+                    httpClient = new HttpClient();
                     if (!string.IsNullOrEmpty(GlobalValues.TokenStr))
                     {
                         httpClient.DefaultRequestHeaders.Add("Authorization", GlobalValues.TokenStr);
@@ -195,6 +196,10 @@ namespace Tortabex.Service
                     Console.WriteLine("20.9  refreashToken 服务器错误");
                     Utils.UploadHandleError("RefreashTokenService", "refreashToken catch error ", e);
                     return false;
+                }
+                finally
+                {
+                    httpClient?.Dispose();
                 }
 
 

@@ -150,6 +150,7 @@ namespace Tortabex.Service
                                 Utils.LoggerDebug("In ZipImgFile, imgName = " + imgPath + " is Exist");
                                 ZipEntry entry = new ZipEntry(imgPath);
                                 entry.DateTime = DateTime.Now;
+                                entry.AESKeySize = 256;
                                 zipStream.PutNextEntry(entry);
 
                                 using (FileStream fileStream = File.OpenRead(onePageFile))
@@ -229,14 +230,17 @@ namespace Tortabex.Service
                     }
                     using (FileStream zipStream = File.OpenRead(zipFilePath))
                     {
-                        using (ZipInputStream input = new ZipInputStream(zipStream))
+                        // ZipFile reads AES entries, which ZipInputStream cannot, and the older
+                        // ZipCrypto ones.
+                        using (ZipFile zip = new ZipFile(zipStream))
                         {
-                            input.Password = pass;
-                            while (input.GetNextEntry() != null)
+                            zip.Password = pass;
+                            foreach (ZipEntry entry in zip)
                             {
+                                using (Stream input = zip.GetInputStream(entry))
                                 using (MemoryStream memoryStream = new MemoryStream())
                                 {
-                                    // 读取ZipInputStream到MemoryStream
+                                    // 读取条目到MemoryStream
                                     byte[] buffer = new byte[4096];
                                     int bytesRead;
                                     while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)
@@ -302,14 +306,17 @@ namespace Tortabex.Service
                     }
                     using (FileStream zipStream = File.OpenRead(zipFilePath))
                     {
-                        using (ZipInputStream input = new ZipInputStream(zipStream))
+                        // ZipFile reads AES entries, which ZipInputStream cannot, and the older
+                        // ZipCrypto ones.
+                        using (ZipFile zip = new ZipFile(zipStream))
                         {
-                            input.Password = pass;
-                            while (input.GetNextEntry() != null)
+                            zip.Password = pass;
+                            foreach (ZipEntry entry in zip)
                             {
+                                using (Stream input = zip.GetInputStream(entry))
                                 using (MemoryStream memoryStream = new MemoryStream())
                                 {
-                                    // 读取ZipInputStream到MemoryStream
+                                    // 读取条目到MemoryStream
                                     byte[] buffer = new byte[4096];
                                     int bytesRead;
                                     while ((bytesRead = input.Read(buffer, 0, buffer.Length)) > 0)

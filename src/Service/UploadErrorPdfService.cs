@@ -74,18 +74,27 @@ namespace Tortabex.Service
                     var directoryInfos = directory.GetFiles();
                     foreach (var item in directoryInfos)
                     {
-                        if (item.Extension.ToLower() == ".pdf")
+                        // An error on one file, such as a lock held by another process, leaves
+                        // it for the next pass and the other files are still sent.
+                        try
                         {
-                            if (item.Length < 5 * 1024 * 1024)
+                            if (item.Extension.ToLower() == ".pdf")
                             {
-                                await UploadFilePath(item.FullName, 1, 1);
-                                Console.WriteLine("File.Length < 5M");
+                                if (item.Length < 5 * 1024 * 1024)
+                                {
+                                    await UploadFilePath(item.FullName, 1, 1);
+                                    Console.WriteLine("File.Length < 5M");
+                                }
+                                else
+                                {
+                                    Console.WriteLine("zipFile.Length > 5M");
+                                    await SplitAndUploadZipFileAsync(item);
+                                }
                             }
-                            else
-                            {
-                                Console.WriteLine("zipFile.Length > 5M");
-                                await SplitAndUploadZipFileAsync(item);
-                            }
+                        }
+                        catch (Exception e)
+                        {
+                            Utils.UploadHandleError("loadErrorPdfService", "loadPdfFolderAsync", e);
                         }
                     }
 

@@ -182,7 +182,7 @@ namespace Tortabex.Tests
             string zipPath = Path.Combine(GlobalValues.PreZipDirPath, "2023", "11", "14", merge.prescriptionId + ".zip");
             using (var zip = new ZipFile(zipPath))
             {
-                Assert.All(zip.Cast<ZipEntry>(), e => Assert.True(e.IsCrypted));
+                Assert.All(zip.Cast<ZipEntry>(), e => Assert.Equal(256, e.AESKeySize));
                 Assert.Equal(new[] { taskIds[0] + ".jpeg", taskIds[1] + ".jpeg" }, zip.Cast<ZipEntry>().Select(e => e.Name));
             }
             Assert.False(File.Exists(Path.Combine(destDir, taskIds[0] + ".jpeg")));

@@ -144,6 +144,15 @@ namespace Tortabex.Tests
             File.Delete(copy);
             Assert.True(File.Exists(bmp));
             Assert.DoesNotContain(mServer.Files, f => f.OriginFileName == "scan.bmp" || f.OriginFileName == name + ".pdf");
+
+            // While the output folder is missing a scan is not applied, and it is kept though
+            // handled scans are deleted.
+            UploadTests.ProgramLog();
+            GlobalValues.OutputDirPath = Path.Combine(mOutput, "missing");
+            string kept = Drop("kept.png", path => { using (Bitmap page = Page(Jahis("山田太郎", "ロキソニン錠６０ｍｇ"))) page.Save(path, ImageFormat.Png); });
+            WaitFor(() => UploadTests.ProgramLog().Any(l => l.Contains("SplitApplyAndUpload finish, path is " + kept)));
+            Assert.True(File.Exists(kept));
+            Assert.DoesNotContain(mServer.Files, f => f.OriginFileName == "kept.png");
         }
 
         /// <summary>

@@ -107,6 +107,17 @@ namespace Tortabex.Tests
 
             WebResponse<PrescriptionListResult> latest = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par).Result;
             Assert.Equal(200, latest.code);
+
+            // A history list request made meanwhile doesn't supersede a home list request.
+            var history = new Dictionary<string, object> { { "historyFlag", 1 }, { "sortTime", 0 } };
+            Assert.Equal(200, NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), history).Result.code);
+            Task<WebResponse<PrescriptionListResult>> home;
+            lock (typeof(TortabexServer.StubServer).GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mFixture.Server))
+            {
+                home = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par);
+                ListTimestampUtils.GetHistoryTimestamp();
+            }
+            Assert.Equal(200, home.Result.code);
         }
 
         [Fact]
@@ -129,6 +140,15 @@ namespace Tortabex.Tests
             }, maxRetries: 3, retryDelayMs: 0).Result;
             Assert.Equal(1, calls);
             Assert.Equal(429, answered.code);
+
+            // The waits between attempts don't hold the calling thread.
+            Task<WebResponse<string>> waiting = NetworkApi<string>.Instance.ExecuteFunc(() => Task.FromResult(new WebResponse<string> { code = 1100 }), maxRetries: 1, retryDelayMs: 1000);
+            Assert.False(waiting.IsCompleted);
+            Assert.Equal(500, waiting.Result.code);
+            MethodInfo refreshRetry = typeof(NetworkApi<string>).Assembly.GetType("Tortabex.Service.RefreshTokenService").GetMethod("ExecuteFunc");
+            var refreshing = (Task<bool>)refreshRetry.Invoke(null, new object[] { (Func<Task<bool>>)(() => Task.FromResult(false)), 1, 0 });
+            Assert.False(refreshing.IsCompleted);
+            Assert.False(refreshing.Result);
         }
 
         [Fact]

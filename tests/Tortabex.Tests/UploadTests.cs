@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -10,6 +11,7 @@ using System.Threading.Tasks;
 using ICSharpCode.SharpZipLib.Zip;
 using NLog;
 using NLog.Config;
+using NLog.Layouts;
 using NLog.Targets;
 using Tortabex.Common;
 using Tortabex.Persistence;
@@ -50,22 +52,24 @@ namespace Tortabex.Tests
             Assert.True(condition());
         }
 
-        private static MemoryTarget sLog;
+        private static ConcurrentQueue<string> sLog;
 
         /// <summary>
-        /// The program's log lines in this process from the first call on. The log file is shared
-        /// with other runs on the machine, whose writes can overwrite its lines.
+        /// The program's log lines in this process from the first call on, safe to read while the
+        /// program logs. The log file is shared with other runs on the machine, whose writes can
+        /// overwrite its lines.
         /// </summary>
         internal static List<string> ProgramLog()
         {
             if (sLog == null)
             {
-                sLog = new MemoryTarget { Layout = "${message} ${exception:format=message}" };
+                sLog = new ConcurrentQueue<string>();
+                Layout layout = "${message} ${exception:format=message}";
                 LoggingConfiguration config = LogManager.Configuration;
-                config.AddRuleForAllLevels(sLog);
+                config.AddRuleForAllLevels(new MethodCallTarget("test", (e, p) => sLog.Enqueue(layout.Render(e))));
                 LogManager.Configuration = config;
             }
-            return sLog.Logs.ToList();
+            return sLog.ToList();
         }
 
         [Fact]
@@ -97,6 +101,18 @@ namespace Tortabex.Tests
 
             Thread.Sleep(6000);
             Assert.Equal(2, mine().Count);
+
+            // A data file its writer still holds when the pair is picked up is sent once released.
+            string locked = good.Replace("山田太郎", "鈴木一郎");
+            ProgramLog();
+            using (var writer = new FileStream(Path.Combine(data, "locked.txt"), FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                writer.Write(sjis.GetBytes(locked), 0, sjis.GetByteCount(locked));
+                File.WriteAllText(Path.Combine(index, "locked.txt"), "");
+                WaitUntil(() => ProgramLog().Any(l => l.Contains("This file is using") && l.Contains("locked.txt")));
+            }
+            WaitUntil(() => !File.Exists(Path.Combine(data, "locked.txt")));
+            Assert.Single(mFixture.Server.NsipsTexts, n => n.Content == locked);
 
             // One level deeper (<root>\<child>\data + index), data files decide what is new.
             string nested = Path.Combine(mDir, "nested", "pc1");
