@@ -9,10 +9,10 @@ namespace Tortabex.Template
     public class MyStackPanel : Panel
     {
         /// <summary>
-        /// Registered with AffectsArrange only, so a new Orientation re-runs ArrangeOverride but
-        /// not MeasureOverride.
+        /// Registered with AffectsMeasure and AffectsArrange, so a new Orientation re-runs both
+        /// MeasureOverride and ArrangeOverride.
         /// </summary>
-        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(nameof(Orientation), typeof(Orientation), typeof(MyStackPanel), new FrameworkPropertyMetadata(Orientation.LeftToRight, FrameworkPropertyMetadataOptions.AffectsArrange));
+        public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register(nameof(Orientation), typeof(Orientation), typeof(MyStackPanel), new FrameworkPropertyMetadata(Orientation.LeftToRight, FrameworkPropertyMetadataOptions.AffectsMeasure | FrameworkPropertyMetadataOptions.AffectsArrange));
         /// <summary>
         /// 该面板中子元素的堆叠方向
         /// </summary>
@@ -42,14 +42,14 @@ namespace Tortabex.Template
                 //  根据布局方式计算出需要的大小
                 if (this.Orientation == Orientation.LeftToRight || this.Orientation == Orientation.RightToLeft)
                 {
-                    // Horizontally, widths add up and the height is that of the last child
-                    // measured. Children of 30x10 and 40x20 give 70x20.
+                    // Horizontally, widths add up and the height is that of the tallest child.
+                    // Children of 40x20 and 30x10 give 70x20.
                     desiredSize.Width += item.DesiredSize.Width;
-                    desiredSize.Height = item.DesiredSize.Height;
+                    desiredSize.Height = System.Math.Max(desiredSize.Height, item.DesiredSize.Height);
                 }
                 else
                 {
-                    desiredSize.Width = item.DesiredSize.Width;
+                    desiredSize.Width = System.Math.Max(desiredSize.Width, item.DesiredSize.Width);
                     desiredSize.Height += item.DesiredSize.Height;
                 }
             }
@@ -86,27 +86,14 @@ namespace Tortabex.Template
                     }
                     break;
                 case Orientation.RightToLeft:
-                    var offsetW = new Point(0, 0);
-                    // The last child is arranged once only to learn its rendered width. The loop
-                    // arranges it again, overriding this position.
-                    if (Children.Count > 0)
-                    {
-                        var lastItem = Children[Children.Count - 1];
-                        lastItem.Arrange(new Rect(offsetW, new Size(lastItem.DesiredSize.Width, finalSize.Height)));
-
-                        // Placement starts from the right edge. With a final width of 100 and
-                        // children 20 and 30 wide, the first child goes at X 70 and the second at
-                        // X 50.
-                        offsetW.X = finalSize.Width - lastItem.RenderSize.Width;
-                    }
+                    // Placement starts from the right edge, each child ending where the one before
+                    // it begins. With a final width of 100 and children 20 and 30 wide, the first
+                    // child goes at X 80 and the second at X 50.
+                    var offsetW = new Point(finalSize.Width, 0);
                     foreach (UIElement item in this.Children)
                     {
+                        offsetW.X = offsetW.X - item.DesiredSize.Width;
                         item.Arrange(new Rect(offsetW, new Size(item.DesiredSize.Width, finalSize.Height)));
-
-                        //after each arragne
-                        //using the rendersize can fit child width
-
-                        offsetW.X = offsetW.X - item.RenderSize.Width;
                     }
                     break;
                 // Each child spans the full panel width and takes its own desired height.
@@ -125,28 +112,15 @@ namespace Tortabex.Template
                     }
                     break;
                 case Orientation.BottomToTop:
-                    //offset为Point类型，用来保存此次定位子元素的位置。初始化为（0，0）点坐标
-                    var offsetH2 = new Point(0, 0);
+                    //offset为Point类型，用来保存此次定位子元素的位置。初始化为底边
+                    var offsetH2 = new Point(0, finalSize.Height);
                     // Mirrors RightToLeft vertically. With a final height of 100 and children 10
-                    // and 25 high, the first goes at Y 75 and the second at Y 65.
-                    if (Children.Count > 0)
-                    {
-                        var lastItem = Children[Children.Count - 1];
-                        //	调整子元素的位置，无论该子元素需要的大小是多少，宽度总是使用为该控件的宽度，高度则使用子元素自己需要的高度
-                        lastItem.Arrange(new Rect(offsetH2, new Size(finalSize.Width, lastItem.DesiredSize.Height)));
-
-                        offsetH2.Y = finalSize.Height - lastItem.RenderSize.Height;
-                    }
-
-
+                    // and 25 high, the first goes at Y 90 and the second at Y 65.
                     foreach (UIElement item in this.Children)
                     {
+                        offsetH2.Y = offsetH2.Y - item.DesiredSize.Height;
                         //	调整子元素的位置，无论该子元素需要的大小是多少，宽度总是使用为该控件的宽度，高度则使用子元素自己需要的高度
                         item.Arrange(new Rect(offsetH2, new Size(finalSize.Width, item.DesiredSize.Height)));
-
-                        //after each arragne
-                        //using the rendersize can fit child width
-                        offsetH2.Y = offsetH2.Y - item.RenderSize.Height;
                     }
                     break;
                 default:
