@@ -632,7 +632,9 @@ namespace Tortabex.ViewModels
         {
             foreach (FloatQRViewModel viewModel in models)
             {
-                QRTextModelList.Add(viewModel);
+                // Added on the UI thread, where the window takes codes from the list and Dispose
+                // nulls it; a code arriving after Dispose is dropped.
+                Application.Current.Dispatcher.Invoke(delegate { QRTextModelList?.Add(viewModel); });
                 AddModelToQRImgList();
                 Task.Run(TaskDelay).Wait();
             }
@@ -648,7 +650,9 @@ namespace Tortabex.ViewModels
             Application.Current.Dispatcher.Invoke(delegate
                 {
                     Tortabex.Views.FloatQRWindow floatQRWindow = GetFloatQRWindow();
-                    if (floatQRWindow == null)
+                    // After Dispose the list is null; a code window found then belongs to a newer
+                    // panel.
+                    if (floatQRWindow == null || QRTextModelList == null)
                     {
                         return;
                     }
@@ -724,148 +728,155 @@ namespace Tortabex.ViewModels
                 return;
             }
             isNetworkOKRequesting = true;
-
-            // Blocks this timer thread on the request; the result is then handled on the UI
-            // thread.
-            NetworkStatusModel statusModel = NetworkApi<NetworkStatusModel>.Instance.RequestData(Config.kPollURL(), null).Result.result;
-
-            System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
+            try
             {
-                // Network is down when there is no reply, no maintenance part, or maintenance is
-                // active; it is set back up only when it was down.
-                if (statusModel == null)
-                {
-                    NetState = false;
+                // Blocks this timer thread on the request; the result is then handled on the UI
+                // thread.
+                NetworkStatusModel statusModel = NetworkApi<NetworkStatusModel>.Instance.RequestData(Config.kPollURL(), null).Result.result;
 
-
-                    Tortabex.Common.Utils.LoggerDebug("The statusModel is null,NetState is false");
-                }
-                else if (statusModel.maintenance == null)
+                System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                 {
-                    NetState = false;
-
-                    Tortabex.Common.Utils.LoggerDebug("The statusModel.maintenance is null,  NetState is false");
-                }
-                else if (statusModel.maintenance.status == true)
-                {
-                    NetState = false;
-
-                    Tortabex.Common.Utils.LoggerDebug("The statusModel.maintenance.status is true, NetState is false");
-                }
-                else if (NetState == false)
-                {
-                    NetState = true;
-
-                    Tortabex.Common.Utils.LoggerDebug("The statusModel.maintenance.status is false, NetState from false to true");
-                }
-                
-                if(statusModel != null && statusModel.maintenance != null)
-                {
-                    if (statusModel.maintenance.errorMsg != null && !string.IsNullOrEmpty(statusModel.maintenance.errorMsg.content))
+                    // Network is down when there is no reply, no maintenance part, or maintenance is
+                    // active; it is set back up only when it was down.
+                    if (statusModel == null)
                     {
-                        Tortabex.Common.Utils.LoggerDebug("The errMsg content is " + statusModel.maintenance.errorMsg.content);
-                        Messenger.Default.Send(statusModel.maintenance.errorMsg.content, MessengerConfig.kErrorMessageToken);
+                        NetState = false;
+
+
+                        Tortabex.Common.Utils.LoggerDebug("The statusModel is null,NetState is false");
                     }
-                    else
+                    else if (statusModel.maintenance == null)
                     {
-                        // An empty string is sent when there is no message, so listeners clear any
-                        // message shown earlier.
-                        Messenger.Default.Send("", MessengerConfig.kErrorMessageToken);
+                        NetState = false;
+
+                        Tortabex.Common.Utils.LoggerDebug("The statusModel.maintenance is null,  NetState is false");
                     }
-                }
-                
-
-                if (statusModel != null && statusModel.logDate != null && statusModel.logDate.Count > 0)
-                {
-                    Utils.UploadLogFiles(statusModel.logDate);
-                }
-
-                // 根据活跃时间，修改自己的刷新时间
-                if (statusModel != null && statusModel.activeMs >= 100)
-                {
-                    System.Console.WriteLine(string.Format("statusModel.activeMs = {0}", statusModel.activeMs));
-                    Tortabex.Service.OCRRegService.Instance.UpdateRegIntervalAction(statusModel.activeMs);
-                }
-
-                // 修改Timerinterval
-                if (statusModel != null && statusModel.pollSelfMs > 100)
-                {
-                    System.Console.WriteLine(string.Format("statusModel.pollSelfMs = {0}", statusModel.pollSelfMs));
-                    if (NetworkOKTimer != null)
+                    else if (statusModel.maintenance.status == true)
                     {
-                        if (NetworkOKTimer.Interval != statusModel.pollSelfMs)
+                        NetState = false;
+
+                        Tortabex.Common.Utils.LoggerDebug("The statusModel.maintenance.status is true, NetState is false");
+                    }
+                    else if (NetState == false)
+                    {
+                        NetState = true;
+
+                        Tortabex.Common.Utils.LoggerDebug("The statusModel.maintenance.status is false, NetState from false to true");
+                    }
+                
+                    if(statusModel != null && statusModel.maintenance != null)
+                    {
+                        if (statusModel.maintenance.errorMsg != null && !string.IsNullOrEmpty(statusModel.maintenance.errorMsg.content))
                         {
-                            NetworkOKTimer.Interval = statusModel.pollSelfMs;
-                            Utils.LoggerDebug(string.Format("The new pollSelf is  {0}", statusModel.pollSelfMs));
+                            Tortabex.Common.Utils.LoggerDebug("The errMsg content is " + statusModel.maintenance.errorMsg.content);
+                            Messenger.Default.Send(statusModel.maintenance.errorMsg.content, MessengerConfig.kErrorMessageToken);
+                        }
+                        else
+                        {
+                            // An empty string is sent when there is no message, so listeners clear any
+                            // message shown earlier.
+                            Messenger.Default.Send("", MessengerConfig.kErrorMessageToken);
                         }
                     }
-                }
+                
 
-                // 更新时间
-                if (statusModel != null && statusModel.serverTimeMs != 0)
-                {
-                    GlobalValues.kUseServerTimeMs = statusModel.serverTimeMs;
-                }
-
-                // 判断是否上传失败的PDF
-                if (statusModel != null && statusModel.failedUploadSwitch)
-                {
-                    UploadErrorPdfService.UploadErrorPdf();
-                }
-
-                // New results pushed by the server are handled here; ids handled locally are
-                // confirmed to the server and only then deleted from the local task list.
-                if (statusModel != null && statusModel.qrList != null && statusModel.qrList.Count > 0)
-                {
-                    SecretService.ZipImgFile(statusModel.merge);
-                    Tortabex.Common.Utils.LoggerDebug(string.Format("In passive, qrList count is  {0}", statusModel.qrList.Count));
-                    List<string> successIds = OCRRegService.Instance.HandleQRListResponse(statusModel.qrList);
-                    Tortabex.Common.Utils.LoggerDebug("In passive, noticeDownload successIds  is  " + Newtonsoft.Json.JsonConvert.SerializeObject(successIds));
-                    
-                    if (successIds.Count > 0)
+                    if (statusModel != null && statusModel.logDate != null && statusModel.logDate.Count > 0)
                     {
-                        // 更新下统计和月度统计
-                        OCRRegService.Instance.RefreashStatisticsAndHistory(false);
-                        Dictionary<string, object> noticeDownloadedData = new Dictionary<string, object>() {
-                                    { "ids", successIds },
-                                    { "serverTimeMs", GlobalValues.kUseServerTimeMs},
-                                    {"isFast", false},
-                                };
-                        // 通知服务器已下载成功了
-                        WebResponse<List<NoneResult>> noticeDownloadResponse = NetworkApi<List<NoneResult>>.Instance.ExecuteFunc(() =>
-                        {
-                            return NetworkApi<List<NoneResult>>.Instance.RequestData(
-                              Config.kAsyncNoticeDownloadURL(), noticeDownloadedData);
+                        Utils.UploadLogFiles(statusModel.logDate);
+                    }
 
-                        }).Result;
-                        // If the confirmation fails, the task ids are kept so they can be
-                        // confirmed again later.
-                        if (noticeDownloadResponse.result == null)
+                    // 根据活跃时间，修改自己的刷新时间
+                    if (statusModel != null && statusModel.activeMs >= 100)
+                    {
+                        System.Console.WriteLine(string.Format("statusModel.activeMs = {0}", statusModel.activeMs));
+                        Tortabex.Service.OCRRegService.Instance.UpdateRegIntervalAction(statusModel.activeMs);
+                    }
+
+                    // 修改Timerinterval
+                    if (statusModel != null && statusModel.pollSelfMs > 100)
+                    {
+                        System.Console.WriteLine(string.Format("statusModel.pollSelfMs = {0}", statusModel.pollSelfMs));
+                        if (NetworkOKTimer != null)
                         {
-                            // Every exit path clears the request flag; a return without it would
-                            // stop all later polls.
+                            if (NetworkOKTimer.Interval != statusModel.pollSelfMs)
+                            {
+                                NetworkOKTimer.Interval = statusModel.pollSelfMs;
+                                Utils.LoggerDebug(string.Format("The new pollSelf is  {0}", statusModel.pollSelfMs));
+                            }
+                        }
+                    }
+
+                    // 更新时间
+                    if (statusModel != null && statusModel.serverTimeMs != 0)
+                    {
+                        GlobalValues.kUseServerTimeMs = statusModel.serverTimeMs;
+                    }
+
+                    // 判断是否上传失败的PDF
+                    if (statusModel != null && statusModel.failedUploadSwitch)
+                    {
+                        UploadErrorPdfService.UploadErrorPdf();
+                    }
+
+                    // New results pushed by the server are handled here; ids handled locally are
+                    // confirmed to the server and only then deleted from the local task list.
+                    if (statusModel != null && statusModel.qrList != null && statusModel.qrList.Count > 0)
+                    {
+                        SecretService.ZipImgFile(statusModel.merge);
+                        Tortabex.Common.Utils.LoggerDebug(string.Format("In passive, qrList count is  {0}", statusModel.qrList.Count));
+                        List<string> successIds = OCRRegService.Instance.HandleQRListResponse(statusModel.qrList);
+                        Tortabex.Common.Utils.LoggerDebug("In passive, noticeDownload successIds  is  " + Newtonsoft.Json.JsonConvert.SerializeObject(successIds));
+                    
+                        if (successIds.Count > 0)
+                        {
+                            // 更新下统计和月度统计
+                            OCRRegService.Instance.RefreashStatisticsAndHistory(false);
+                            Dictionary<string, object> noticeDownloadedData = new Dictionary<string, object>() {
+                                        { "ids", successIds },
+                                        { "serverTimeMs", GlobalValues.kUseServerTimeMs},
+                                        {"isFast", false},
+                                    };
+                            // 通知服务器已下载成功了
+                            WebResponse<List<NoneResult>> noticeDownloadResponse = NetworkApi<List<NoneResult>>.Instance.ExecuteFunc(() =>
+                            {
+                                return NetworkApi<List<NoneResult>>.Instance.RequestData(
+                                  Config.kAsyncNoticeDownloadURL(), noticeDownloadedData);
+
+                            }).Result;
+                            // If the confirmation fails, the task ids are kept so they can be
+                            // confirmed again later.
+                            if (noticeDownloadResponse.result == null)
+                            {
+                                // Every exit path clears the request flag; a return without it would
+                                // stop all later polls.
+                                isNetworkOKRequesting = false;
+                                return;
+                            }
+
+                            // 删除掉taskid
+                            isNetworkOKRequesting = false;
+                            Tortabex.Common.Utils.LoggerDebug("In passive, delete taskIds, taskIds is  " + Newtonsoft.Json.JsonConvert.SerializeObject(successIds));
+                            TaskIdUtils.Delete(successIds);
+                            return;
+                        }
+                        else
+                        {
                             isNetworkOKRequesting = false;
                             return;
                         }
-
-                        // 删除掉taskid
-                        isNetworkOKRequesting = false;
-                        Tortabex.Common.Utils.LoggerDebug("In passive, delete taskIds, taskIds is  " + Newtonsoft.Json.JsonConvert.SerializeObject(successIds));
-                        TaskIdUtils.Delete(successIds);
-                        return;
                     }
                     else
                     {
                         isNetworkOKRequesting = false;
                         return;
                     }
-                }
-                else
-                {
-                    isNetworkOKRequesting = false;
-                    return;
-                }
-            }));
+                }));
+            }
+            finally
+            {
+                // Cleared also when the request or the handling throws, so later polls still run.
+                isNetworkOKRequesting = false;
+            }
         }
 
 

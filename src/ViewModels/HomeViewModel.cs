@@ -122,7 +122,8 @@ namespace Tortabex.ViewModels
                 {
 
 
-                    if (!String.IsNullOrEmpty(message))
+                    // A callback queued before Dispose finds the list nulled and is dropped.
+                    if (!String.IsNullOrEmpty(message) && LogList != null)
                     {
 
                         // The log is capped at 15 entries: the oldest, at the end, is dropped
@@ -168,8 +169,8 @@ namespace Tortabex.ViewModels
 
         public void Dispose()
         {
-            // The collections are nulled before the handlers are removed, so a callback already
-            // queued on the dispatcher would hit a null list.
+            // The collections are nulled before the handlers are removed; a callback already
+            // queued on the dispatcher finds them null and does nothing.
             LogList = null;
             ItemModels = null;
             RegStatusModel = null;
@@ -364,6 +365,11 @@ namespace Tortabex.ViewModels
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
+                    // A reply arriving after Dispose has no list to fill.
+                    if (ItemModels == null)
+                    {
+                        return;
+                    }
                     // Cancelled requests leave the list as it is, which can keep the skeleton rows
                     // on screen.
                     if (rsp.code == ErrorCode.CancelRequestCode) //取消网络请求

@@ -132,18 +132,16 @@ namespace Tortabex.ViewModels
             }
 
             // Stops a second click from starting a parallel login while one is still running. The
-            // flag is set inside the task below, so two very fast clicks can both get past this
-            // check.
+            // flag is set here on the UI thread, before the task starts, so two very fast clicks
+            // cannot both get past this check.
             if (IsLogining)
             {
                 return;
             }
+            IsLogining = true;
 
             Task.Run(() =>
             {
-                // Set from a worker thread. The label binding follows it through
-                // RaisePropertyChanged.
-                IsLogining = true;
                 Dictionary<string, object> parameters = new Dictionary<string, object> { { "username", UserName }, { "password", PasswordStr } };
 
                 Utils.LoggerDebug("Start to login");

@@ -89,10 +89,9 @@ namespace Tortabex.ViewModels
                 {
                     string destPath = dialog.FileName;
                     
-                    // The source is resolved against the current working directory, not the
-                    // executable folder, so launching from elsewhere makes the file appear missing
-                    // and the save does nothing.
-                    string sourcePath = Path.Combine(System.Environment.CurrentDirectory, @"Resources\Pdf\tortabex-manual.pdf");
+                    // The source is resolved against the program's folder, not the current working
+                    // directory, so a launch from elsewhere still finds the bundled file.
+                    string sourcePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\Pdf\tortabex-manual.pdf");
                     if (File.Exists(sourcePath))
                     {
                         try
@@ -120,7 +119,7 @@ namespace Tortabex.ViewModels
         {
             try
             {
-                String pdfPath = Path.Combine(Environment.CurrentDirectory, @"Resources\Pdf\tortabex-manual.pdf");
+                String pdfPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\Pdf\tortabex-manual.pdf");
                 Console.WriteLine("pdfPath == " + pdfPath);
                 if (File.Exists(pdfPath) && mPdfViewer != null)
                 {

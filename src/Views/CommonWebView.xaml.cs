@@ -104,8 +104,8 @@ namespace Tortabex.Views
             catch (Exception e)
             {
                 Common.Utils.LoggerDebug(mUrlStr + " AvailableWebviewVersion, e = " + e.ToString());
-                // Resolved against the working directory, not the executable's folder.
-                string setupExe = Path.Combine(Environment.CurrentDirectory, "lib/MicrosoftEdgeWebview2Setup.exe");
+                // Resolved against the executable's folder, not the working directory.
+                string setupExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "lib/MicrosoftEdgeWebview2Setup.exe");
                 if (File.Exists(setupExe))
                 {
                     Common.Utils.LoggerDebug(mUrlStr + " MicrosoftEdgeWebview2Setup is exist, and install");
@@ -181,7 +181,7 @@ namespace Tortabex.Views
                 Common.Utils.LoggerDebug(mUrlStr + "  webView_CoreWebView2InitializationCompleted");
 
                 //设置虚拟域和Resources文件夹的映射关系
-                string absoluteFolderPath = Path.Combine(Environment.CurrentDirectory, @"Resources\");
+                string absoluteFolderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Resources\");
                 // Pages can load files from the Resources folder under the host tortabex.resources.
                 webView.CoreWebView2.SetVirtualHostNameToFolderMapping("tortabex.resources", absoluteFolderPath, CoreWebView2HostResourceAccessKind.Allow);
                 //关闭右键菜单

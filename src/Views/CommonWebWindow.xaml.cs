@@ -25,6 +25,7 @@ namespace Tortabex.Views
 
         protected override void OnClosed(System.EventArgs e)
         {
+            base.OnClosed(e);
             System.Console.WriteLine($"CommonWebWindow OnClosed() enter");
 
             // Only a view passed to ShowContentView is disposed; closing before that just clears

@@ -26,6 +26,7 @@ namespace Tortabex.Views
         /// </summary>
         protected override void OnClosed(EventArgs e)
         {
+            base.OnClosed(e);
             Console.WriteLine("SelDirWindow OnClosed() enter");
             ContentPage.Content = null;
         }
