@@ -100,14 +100,15 @@ namespace Tortabex.Models
                     // Older installs kept the notes as a binary file in ProgramData.
                     if (File.Exists(filePath))
                     {
-                        FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
-
-                        BinaryFormatter binaryFormatter = new BinaryFormatter();
-                        // The binder allows only UpdateInfoModel, so any other type in the file
-                        // fails to deserialize.
-                        binaryFormatter.Binder = new UpdateInfoBinder();
-                        UpdateInfoModel updateInfoModel = (UpdateInfoModel)binaryFormatter.Deserialize(fileStream);
-                        fileStream.Close();
+                        UpdateInfoModel updateInfoModel;
+                        using (FileStream fileStream = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+                        {
+                            BinaryFormatter binaryFormatter = new BinaryFormatter();
+                            // The binder allows only UpdateInfoModel, so any other type in the file
+                            // fails to deserialize.
+                            binaryFormatter.Binder = new UpdateInfoBinder();
+                            updateInfoModel = (UpdateInfoModel)binaryFormatter.Deserialize(fileStream);
+                        }
 
                         Utils.LoggerDebug("Read from dat，UpdateInfoModel is " + Newtonsoft.Json.JsonConvert.SerializeObject(updateInfoModel) + " ");
 

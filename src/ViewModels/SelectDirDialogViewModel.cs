@@ -90,8 +90,8 @@ namespace Tortabex.ViewModels
             {
                 outputDirPath = value;
                 RaisePropertyChanged("OutputDirPath");
-                // Output validation depends on QRIndexMode, but changing the mode does not recheck
-                // this error, so it can stay stale until the path is set again.
+                // Output validation depends on QRIndexMode; changing the mode rechecks this error
+                // too.
                 OutputDirError = Utils.CheckOutPathQrIndexModeError(outputDirPath, QRIndexMode);
             }
         }
@@ -201,6 +201,7 @@ namespace Tortabex.ViewModels
             {
                 qrIndexMode = value;
                 RaisePropertyChanged("QRIndexMode");
+                OutputDirError = Utils.CheckOutPathQrIndexModeError(outputDirPath, qrIndexMode);
             }
         }
 

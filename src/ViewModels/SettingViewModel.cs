@@ -652,13 +652,14 @@ namespace Tortabex.ViewModels
                             foreach (var model in Jahis_push_list)
                             {
                                 // The server marks the default target with selected. The first
-                                // such item becomes both the selection and the snapshot, so the
-                                // refresh itself does not count as an edit. If no item is marked,
+                                // such item becomes the snapshot and then the selection, whose
+                                // setter compares against it, so the refresh itself does not count
+                                // as an edit. If no item is marked,
                                 // the old selection stays and may no longer be in the new list.
                                 if (model.selected)
                                 {
-                                    SelectedPushMerchant = model;
                                     mLastSettingModel.LastSelectedPushMerchant = model;//init和初始化也要更新
+                                    SelectedPushMerchant = model;
                                     break;
                                 }
                             }

@@ -16,10 +16,10 @@ namespace Tortabex.Common.Converter
             int newType;
             int desType;
             // Unlike the other converters this one checks the parameter for null, and bad input
-            // gives a white brush.
+            // gives Collapsed where a Visibility is bound and a white brush otherwise.
             if (value == null || !int.TryParse(value.ToString(), out newType) || parameter == null || !int.TryParse(parameter.ToString(), out desType))
             {
-                return Brushes.White;
+                return targetType == typeof(Visibility) ? (object)Visibility.Collapsed : Brushes.White;
             }
 
             // Parameter 2 gives the header background: 0 white, 1 pale blue, 2 pale red.
