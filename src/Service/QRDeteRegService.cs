@@ -63,9 +63,9 @@ namespace Tortabex.Service
 
                 System.Console.WriteLine("RegWithFilePath  Thread  = {0} ", Thread.CurrentThread.ManagedThreadId);
 
-                // The four model files are looked up in the process's current directory, so they
-                // are not found if the working directory changes.
-                var currentPath = Environment.CurrentDirectory;
+                // The four model files are looked up in the program's folder, so a launch from
+                // another working directory still finds them.
+                var currentPath = AppDomain.CurrentDomain.BaseDirectory;
                 var prototxt = Path.Combine(currentPath, "detect.prototxt");
                 var caffemodel = Path.Combine(currentPath, "detect.caffemodel");
 

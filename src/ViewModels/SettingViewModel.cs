@@ -654,8 +654,8 @@ namespace Tortabex.ViewModels
                                 // The server marks the default target with selected. The first
                                 // such item becomes the snapshot and then the selection, whose
                                 // setter compares against it, so the refresh itself does not count
-                                // as an edit. If no item is marked,
-                                // the old selection stays and may no longer be in the new list.
+                                // as an edit. If no item is marked, the old selection stays and may
+                                // no longer be in the new list.
                                 if (model.selected)
                                 {
                                     mLastSettingModel.LastSelectedPushMerchant = model;//init和初始化也要更新
