@@ -98,7 +98,8 @@ namespace Tortabex.Tests
             Task<WebResponse<PrescriptionListResult>> first;
             // The stand-in's handlers wait on its lock, so the first reply can't come back before
             // a newer home list request is made while it is under way.
-            lock (typeof(TortabexServer.StubServer).GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mFixture.Server))
+            object serverLock = typeof(TortabexServer.StubServer).GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mFixture.Server);
+            lock (serverLock)
             {
                 first = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par);
                 ListTimestampUtils.GetHomeTimestamp();
@@ -112,7 +113,7 @@ namespace Tortabex.Tests
             var history = new Dictionary<string, object> { { "historyFlag", 1 }, { "sortTime", 0 } };
             Assert.Equal(200, NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), history).Result.code);
             Task<WebResponse<PrescriptionListResult>> home;
-            lock (typeof(TortabexServer.StubServer).GetField("mLock", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(mFixture.Server))
+            lock (serverLock)
             {
                 home = NetworkApi<PrescriptionListResult>.Instance.RequestData(Config.kAsyncListURL(), par);
                 ListTimestampUtils.GetHistoryTimestamp();
