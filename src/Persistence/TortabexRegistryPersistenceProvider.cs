@@ -93,9 +93,12 @@ namespace Tortabex.Persistence
                             {
                                 System.Console.WriteLine("oldKey = " + oldKey);
                                 object value = key?.GetValue(oldKey);
-                                // The new value is written before the old one is deleted, so a
-                                // failed write still leaves the old value in place.
-                                SetValueToNewKey(oldKey, value.ToString());
+                                // The new value is written before the old one is deleted, and a
+                                // value that fails to parse keeps the old value in place.
+                                if (!SetValueToNewKey(oldKey, value.ToString()))
+                                {
+                                    continue;
+                                }
                                 // 删除旧的
                                 try
                                 {
@@ -131,20 +134,20 @@ namespace Tortabex.Persistence
         }
 
         /// <summary>
-        /// Maps an old value name to its typed setter; a parse failure is reported and that value
-        /// is not written.
+        /// Maps an old value name to its typed setter; a parse failure is reported, that value
+        /// is not written and false is returned.
         /// </summary>
-        private void SetValueToNewKey(string oldKey, string value)
+        private bool SetValueToNewKey(string oldKey, string value)
         {
             try
             {
                 if (string.IsNullOrEmpty(oldKey))
                 {
-                    return;
+                    return false;
                 }
                 if (value == null)
                 {
-                    return;
+                    return false;
                 }
 
                 if (oldKey == "LoginCredential")
@@ -169,10 +172,12 @@ namespace Tortabex.Persistence
                 {
                     SetLastTime(long.Parse(value));
                 }
+                return true;
             }
             catch (Exception ex)
             {
                 Common.Utils.UploadHandleError("PersistenceProvider", "SetValueToNewKey", ex);
+                return false;
             }
         }
 

@@ -192,7 +192,7 @@ namespace Tortabex.Service
                     }
                     catch (Exception ex)
                     {
-                        Console.WriteLine("Marshal.Copy ex = " + ex.ToString());
+                        Utils.UploadHandleError("QRDeteRegService", "HandleImg", ex);
                     }
 
                     // -2 keeps destBmp null here, so the finally block compresses the original

@@ -351,13 +351,13 @@ namespace Tortabex.ViewModels
             // The new-prescription flag is cleared as soon as a request starts, not when it
             // finishes.
             IsShowNew = false;
+            // The filter is read here, on the calling thread, so the reply can be matched to it.
+            StatusType status = mStatusType;
             //リクエストパラメータ
             System.Threading.Tasks.Task.Run(() =>
             {
-                // mStatusType is read on the worker thread when the task runs, so a filter change
-                // made just before can still apply to this request.
                 Dictionary<string, object> data = new Dictionary<string, object> {
-                    { "status", mStatusType},
+                    { "status", status},
                     { "sortTime", "desc"},
                 };
                 WebResponse<PrescriptionListResult> rsp = NetworkApi<PrescriptionListResult>.Instance
@@ -365,8 +365,9 @@ namespace Tortabex.ViewModels
 
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    // A reply arriving after Dispose has no list to fill.
-                    if (ItemModels == null)
+                    // A reply arriving after Dispose has no list to fill, and a reply for a filter
+                    // changed since is left to the request that change started.
+                    if (ItemModels == null || status != mStatusType)
                     {
                         return;
                     }
