@@ -73,7 +73,7 @@ namespace Tortabex
         public static string kUploadFileURL() => kUrlDomain() + "/api/scan/upload";
         public static string kUploadQRURL() => kUrlDomain() + "/api/scan/uploadQr";
         public static string kUploadQueryURL() => kUrlDomain() + "/api/scan/uploadQuery";
-        public static string kNspisTxt() => kUrlDomain() + "/api/nsips/txt";
+        public static string kNsipsTxt() => kUrlDomain() + "/api/nsips/txt";
         public static string kUpdateFeedURL() => kUrlDomain() + "/update/appcast.xml";
     }
 }

@@ -82,7 +82,7 @@ namespace Tortabex.Common
         /// <summary>
         /// The NSIPS folder is optional: an empty path is fine.
         /// </summary>
-        public static string CheckNspisPath(string path)
+        public static string CheckNsipsPath(string path)
         {
             return string.IsNullOrEmpty(path) ? "" : CheckDirExists(path, "");
         }

@@ -144,7 +144,7 @@ namespace Tortabex.Common
                     LoggerDebug("BackToLogin");
                     OCRRegService.Instance.DisposeAction();
                     OCRRegService.Instance.StopWatch();
-                    NspisService.Stop();
+                    NsipsService.Stop();
                     NetworkApi<List<NoneResult>>.Instance.Logout(Config.kLogoutURL(), GlobalValues.TokenStr).Wait();
                     PersistenceUtils.SetLoginCredential("");
                     try

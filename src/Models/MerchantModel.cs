@@ -105,7 +105,7 @@ namespace Tortabex.Models
         public string path_image_encrypted { get; set; }
 
         /// <summary>
-        /// NsPiS送信フォルダ
+        /// NSIPS送信フォルダ
         /// </summary>
         public string nsips_folder { get; set; }
 
@@ -205,7 +205,7 @@ namespace Tortabex.Models
         public SettingItemModel LastSelectedSpace;
         public SettingMerchantModel LastSelectedPushMerchant;
         /// <summary>
-        /// NsPiSフォルダを記録する
+        /// NSIPSフォルダを記録する
         /// </summary>
         public string LastNsDirPath = "";
 

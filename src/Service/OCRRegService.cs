@@ -593,10 +593,10 @@ namespace Tortabex.Service
                             Utils.LoggerDebug($"successIds count is {successIds.Count}");
                             LogDelegate?.Invoke(txtModel.originFileName, txtModel.completedTimeFormat, I18nStrings.MainLogSaveTxtOK, txtModel.patientName);
                             floatQRViews.Add(txtModel);
-                            // An endFlag of 2 (出力終了) is also recorded in NspisService's list.
+                            // An endFlag of 2 (出力終了) is also recorded in NsipsService's list.
                             if (txtModel.endFlag == 2) //出力終了
                             {
-                                NspisService.AddNoEndFlagList(new NoEndFlagViewModel()
+                                NsipsService.AddNoEndFlagList(new NoEndFlagViewModel()
                                 {
                                     PreId = txtModel.id,
                                     endFlag = txtModel.endFlag,
@@ -621,7 +621,7 @@ namespace Tortabex.Service
                                 LogDelegate?.Invoke(txtModel.originFileName, txtModel.completedTimeFormat, I18nStrings.MainLogSaveTxtOK, txtModel.patientName);
                                 if (txtModel.endFlag == 2) //出力終了
                                 {
-                                    NspisService.AddNoEndFlagList(new NoEndFlagViewModel()
+                                    NsipsService.AddNoEndFlagList(new NoEndFlagViewModel()
                                     {
                                         PreId = txtModel.id,
                                         endFlag = txtModel.endFlag,

@@ -79,7 +79,7 @@ namespace Tortabex.ViewModels
                 Utils.ShowAction();
                 // 传递数据过去
                 Messenger.Default.Send(detailsLink, MessengerConfig.kNoEndFlagIdToken);
-                Tortabex.Service.NspisService.AddModelToQRImgList();
+                Tortabex.Service.NsipsService.AddModelToQRImgList();
             });
         }
 
@@ -105,7 +105,7 @@ namespace Tortabex.ViewModels
         private void CloseAction(object obj)
         {
             System.Console.WriteLine(string.Format("CloseAction-= {0} {1}", 0, obj.ToString()));
-            Tortabex.Service.NspisService.CloseWithViewModel(obj);
+            Tortabex.Service.NsipsService.CloseWithViewModel(obj);
         }
 
     }

@@ -110,7 +110,7 @@ namespace Tortabex.ViewModels
                 // the order given by the comment below.
                 Messenger.Default.Send<string>(detailsLink, MessengerConfig.kNsipsErrorIdToken);
                 //model表示後、QR表示
-                NspisService.AddModelToQRImgList();
+                NsipsService.AddModelToQRImgList();
             }));
         }
 
@@ -132,7 +132,7 @@ namespace Tortabex.ViewModels
             // Calling ToString on a null command parameter throws here, before the service is
             // reached.
             Console.WriteLine(string.Format("CloseAction-= {0} {1}", 0, obj.ToString()));
-            NspisService.CloseWithViewModel(obj);
+            NsipsService.CloseWithViewModel(obj);
         }
     }
 }

@@ -88,7 +88,7 @@ namespace Tortabex.ViewModels
 
             // The NSIPS service is restarted with the current folder each time settings arrive,
             // and the return value drives the running indicator.
-            NsipsRunning = NspisService.Start(NsDirPath);
+            NsipsRunning = NsipsService.Start(NsDirPath);
 
             // When there is no result or no setting block, the options are never loaded and
             // mIsRequested stays false. CheckIsChange then never reacts, and the bottom button
@@ -103,7 +103,7 @@ namespace Tortabex.ViewModels
                 // The page counts as valid only when the input/output/QR-index check passes and
                 // both the NSIPS and pre-zip checks return an empty error string.
                 if (Utils.CheckInputOutputQRIndexAllRight(InputDirPath, OutputDirPath, SelectedQRIndex) &&
-                    String.IsNullOrEmpty(Utils.CheckNspisPath(NsDirPath)) &&
+                    String.IsNullOrEmpty(Utils.CheckNsipsPath(NsDirPath)) &&
                     String.IsNullOrEmpty(Utils.CheckPreZipDir(PreZipDirPath))
                     )
                 {
@@ -154,10 +154,10 @@ namespace Tortabex.ViewModels
 
             // PreZipDirPath is not refreshed here, so the validity check below uses the value
             // already on screen.
-            NsipsRunning = NspisService.Start(NsDirPath);
+            NsipsRunning = NsipsService.Start(NsDirPath);
 
             if (Utils.CheckInputOutputQRIndexAllRight(InputDirPath, OutputDirPath, SelectedQRIndex) &&
-                    String.IsNullOrEmpty(Utils.CheckNspisPath(NsDirPath)) &&
+                    String.IsNullOrEmpty(Utils.CheckNsipsPath(NsDirPath)) &&
                     String.IsNullOrEmpty(Utils.CheckPreZipDir(PreZipDirPath))
                     )
             {
@@ -317,7 +317,7 @@ namespace Tortabex.ViewModels
                 CheckIsChange();
                 // Reuses the same check that picking a folder and saving use, so the error shown
                 // here matches the save-time message.
-                NsipsDirError = Utils.CheckNspisPath(nsDirPath);
+                NsipsDirError = Utils.CheckNsipsPath(nsDirPath);
 
             }
         }
@@ -478,27 +478,27 @@ namespace Tortabex.ViewModels
         #endregion
 
         #region Nsips  
-        RelayCommand selectNspisCommand;
-        public RelayCommand SelectNspisCommand
+        RelayCommand selectNsipsCommand;
+        public RelayCommand SelectNsipsCommand
         {
             get
             {
 
-                if (selectNspisCommand == null)
+                if (selectNsipsCommand == null)
                 {
-                    selectNspisCommand = new RelayCommand(() =>
+                    selectNsipsCommand = new RelayCommand(() =>
                     {
 
-                        SelectNspisAction();
+                        SelectNsipsAction();
 
                         return;
                     }); // RelayCommand
                 }
-                return selectNspisCommand;
+                return selectNsipsCommand;
             }
         }
 
-        void SelectNspisAction()
+        void SelectNsipsAction()
         {
 
             Console.WriteLine("----------------SelectOutputAction");
@@ -514,7 +514,7 @@ namespace Tortabex.ViewModels
 
                 // No separate CheckIsChange call is needed here, because the NsDirPath setter
                 // already runs it.
-                string errorStr = Utils.CheckNspisPath(filename);
+                string errorStr = Utils.CheckNsipsPath(filename);
                 if (String.IsNullOrEmpty(errorStr))
                 {
 
@@ -1428,7 +1428,7 @@ namespace Tortabex.ViewModels
             }
 
 
-            errorStr = Utils.CheckNspisPath(NsDirPath);
+            errorStr = Utils.CheckNsipsPath(NsDirPath);
             if (!String.IsNullOrEmpty(errorStr))
             {
                 System.Windows.MessageBox.Show(System.Windows.Application.Current.MainWindow, errorStr);
@@ -1539,7 +1539,7 @@ namespace Tortabex.ViewModels
                             // 保存update后需要重新开起服务
                             Utils.LoggerDebug("UpdateMerchantInfo,all service again");
 
-                            NsipsRunning = NspisService.Start(NsDirPath);
+                            NsipsRunning = NsipsService.Start(NsDirPath);
 
                             // 1 means receive for self, and only then does the QR list poll run.
                             // Any other value stops it.

@@ -43,8 +43,8 @@ namespace Tortabex.Tests
             Assert.False(Utils.CheckInputOutputQRIndexAllRight(existing, missing, 0));
 
             // The NSIPS folder is optional; the others are not.
-            Assert.Equal("", Utils.CheckNspisPath(""));
-            Assert.NotEqual("", Utils.CheckNspisPath(missing));
+            Assert.Equal("", Utils.CheckNsipsPath(""));
+            Assert.NotEqual("", Utils.CheckNsipsPath(missing));
             Assert.NotEqual("", Utils.CheckPreZipDir(""));
             Assert.Equal("", Utils.CheckPreZipDir(existing));
 

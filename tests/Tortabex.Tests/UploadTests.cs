@@ -39,7 +39,7 @@ namespace Tortabex.Tests
 
         public void Dispose()
         {
-            NspisService.Stop();
+            NsipsService.Stop();
             Directory.Delete(mDir, true);
         }
 
@@ -83,7 +83,7 @@ namespace Tortabex.Tests
             string good = "1,N" + Guid.NewGuid().ToString("N") + ",山田太郎\r\n2,ロキソニン錠６０ｍｇ,3\r\n";
             string bad = "2,ムコスタ錠100mg," + Guid.NewGuid().ToString("N") + "\r\n";
             PersistenceUtils.SetLastTime(0);
-            Assert.True(NspisService.Start(mDir));
+            Assert.True(NsipsService.Start(mDir));
             // The data file is written before its index file, which is what marks a pair as new.
             File.WriteAllBytes(Path.Combine(data, "good.txt"), sjis.GetBytes(good));
             File.WriteAllBytes(Path.Combine(data, "bad.txt"), sjis.GetBytes(bad));
@@ -96,7 +96,7 @@ namespace Tortabex.Tests
             StoredNsips failed = mine().Single(n => n.HasError);
             Assert.Equal(bad, failed.Content);
             // The error goes to the list the error window is fed from; showing it needs WPF.
-            var queued = (IList)typeof(NspisService).GetField("ErrorNsipsEndFlagList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var queued = (IList)typeof(NsipsService).GetField("ErrorNsipsEndFlagList", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
             Assert.Contains(queued.OfType<NsipsErrorViewModel>(), e => e.NsipsId == failed.Id);
 
             Thread.Sleep(6000);
@@ -121,7 +121,7 @@ namespace Tortabex.Tests
             File.WriteAllText(Path.Combine(nested, "index", "n.txt"), "");
             string third = good.Replace("山田太郎", "佐藤花子");
             File.WriteAllBytes(Path.Combine(mDir, "n.tmp"), sjis.GetBytes(third));
-            Assert.True(NspisService.Start(Path.Combine(mDir, "nested")));
+            Assert.True(NsipsService.Start(Path.Combine(mDir, "nested")));
             File.Move(Path.Combine(mDir, "n.tmp"), Path.Combine(nested, "data", "n.txt"));
             WaitUntil(() => !File.Exists(Path.Combine(nested, "index", "n.txt")));
             Assert.Contains(mFixture.Server.NsipsTexts, n => n.Content == third && !n.HasError);

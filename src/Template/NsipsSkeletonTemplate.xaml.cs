@@ -4,14 +4,14 @@ using System.Windows.Controls;
 namespace Tortabex.Template
 {
     /// <summary>
-    /// NspisSkeletonTemplate.xaml 的交互逻辑
+    /// NsipsSkeletonTemplate.xaml 的交互逻辑
     /// </summary>
-    public partial class NspisSkeletonTemplate : UserControl
+    public partial class NsipsSkeletonTemplate : UserControl
     {
         /// <summary>
         /// Fixed grey placeholder shapes shown while a list loads.
         /// </summary>
-        public NspisSkeletonTemplate()
+        public NsipsSkeletonTemplate()
         {
             InitializeComponent();
         }

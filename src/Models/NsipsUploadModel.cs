@@ -3,7 +3,7 @@ namespace Tortabex.Models
     /// <summary>
     /// A file queued for sending with its creation time.
     /// </summary>
-    public class NspisUploadModel
+    public class NsipsUploadModel
     {
         public string creationTime { get; set; } = "";
 

@@ -21,10 +21,10 @@ namespace Tortabex.Service
     /// answers, it deletes the data file and its same-named index file, and shows reported errors
     /// in a window. All state is static, so there is one service per process.
     /// </summary>
-    public class NspisService
+    public class NsipsService
     {
 
-        static System.Timers.Timer NspisDirTimer = null;
+        static System.Timers.Timer NsipsDirTimer = null;
        
         /// <summary>
         /// Creation timestamp of the newest file queued so far; only files created strictly later
@@ -46,16 +46,16 @@ namespace Tortabex.Service
             mNsipsPath = path;
             if (string.IsNullOrEmpty(path))
             {
-                Utils.LoggerDebug("NspisService path is empty");
+                Utils.LoggerDebug("NsipsService path is empty");
                 Stop();
                 return false;
             }
             else
             {
-                // Any non-empty result from CheckNspisPath is treated as a rejection of the path.
-                if (string.IsNullOrEmpty(Utils.CheckNspisPath(path)))
+                // Any non-empty result from CheckNsipsPath is treated as a rejection of the path.
+                if (string.IsNullOrEmpty(Utils.CheckNsipsPath(path)))
                 {
-                    Utils.LoggerDebug("NspisService  starting ");
+                    Utils.LoggerDebug("NsipsService  starting ");
                     long lastTime = PersistenceUtils.GetLastTime();
                     // A non-positive stored mark is treated as 0, so on first run every existing
                     // file counts as new.
@@ -68,15 +68,15 @@ namespace Tortabex.Service
                         mUploadedTimestamp = 0;
                     }
                     
-                    Utils.LoggerDebug($"NspisService start, mLoadedTimestamp is {mUploadedTimestamp}");
+                    Utils.LoggerDebug($"NsipsService start, mLoadedTimestamp is {mUploadedTimestamp}");
 
-                    StartListenNspisDir();
+                    StartListenNsipsDir();
 
-                    Utils.LoggerDebug("NspisService  start running success ");
+                    Utils.LoggerDebug("NsipsService  start running success ");
                     return true;
                 }
                 else {
-                    Utils.LoggerDebug("NspisService path is not right");
+                    Utils.LoggerDebug("NsipsService path is not right");
                     Stop();
                     return false;
                 }
@@ -88,21 +88,21 @@ namespace Tortabex.Service
         /// AutoReset stays true, so Elapsed fires every 5 s on a thread-pool thread even while an
         /// earlier scan is still running; the handler then waits for that scan to end.
         /// </summary>
-        private static void StartListenNspisDir()
+        private static void StartListenNsipsDir()
         {
-            if (NspisDirTimer == null)
+            if (NsipsDirTimer == null)
             {
-                NspisDirTimer = new System.Timers.Timer();
-                NspisDirTimer.Interval = 5000 ;
-                NspisDirTimer.Elapsed += new System.Timers.ElapsedEventHandler(NspisDirTimer1_Elapsed);
-                NspisDirTimer.Enabled = true;
-                NspisDirTimer.Start();
-                Utils.LoggerDebug("NspisService is null,init ");
+                NsipsDirTimer = new System.Timers.Timer();
+                NsipsDirTimer.Interval = 5000 ;
+                NsipsDirTimer.Elapsed += new System.Timers.ElapsedEventHandler(NsipsDirTimer_Elapsed);
+                NsipsDirTimer.Enabled = true;
+                NsipsDirTimer.Start();
+                Utils.LoggerDebug("NsipsService is null,init ");
             }
             else
             {
-                NspisDirTimer.Start();
-                Utils.LoggerDebug("NspisService is not null ");
+                NsipsDirTimer.Start();
+                Utils.LoggerDebug("NsipsService is not null ");
             }
         }
 
@@ -113,11 +113,11 @@ namespace Tortabex.Service
         {
             try
             {
-                if (NspisDirTimer != null)
+                if (NsipsDirTimer != null)
                 {
-                    NspisDirTimer.Close();
-                    NspisDirTimer.Dispose();
-                    NspisDirTimer = null;
+                    NsipsDirTimer.Close();
+                    NsipsDirTimer.Dispose();
+                    NsipsDirTimer = null;
                     Utils.LoggerDebug("Nsips service stop");
                 }
             }
@@ -292,7 +292,7 @@ namespace Tortabex.Service
         /// System.Timers.Timer swallows exceptions from this handler, and the next tick scans
         /// again.
         /// </summary>
-        static void NspisDirTimer1_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        static void NsipsDirTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             lock (mScanLock)
             {
@@ -320,23 +320,23 @@ namespace Tortabex.Service
                         {
                             Dictionary<string, object> par = new Dictionary<string, object>();
                             par["content"] = fileStr;
-                            var uploadNspisFileResult = NetworkApi<NsipsErrorResultModel>.Instance.ExecuteFunc(()
+                            var uploadNsipsFileResult = NetworkApi<NsipsErrorResultModel>.Instance.ExecuteFunc(()
                                 =>
                             {
-                                return NetworkApi<NsipsErrorResultModel>.Instance.RequestData(Config.kNspisTxt(), par);
+                                return NetworkApi<NsipsErrorResultModel>.Instance.RequestData(Config.kNsipsTxt(), par);
                             },
                                     maxRetries: 3,
                                     retryDelayMs: 0).Result.result;
                             // Only a result carrying a non-null error object counts as success.
                             // Otherwise both files stay on disk.
-                            if (uploadNspisFileResult != null && uploadNspisFileResult.error != null)
+                            if (uploadNsipsFileResult != null && uploadNsipsFileResult.error != null)
                             {
-                                Utils.LoggerDebug("NSPIS file load sueess， " + fileInfo.Name);
+                                Utils.LoggerDebug("NSIPS file load sueess， " + fileInfo.Name);
 
                                 // Only errors with an NsipsId are shown in the window.
-                                if (!string.IsNullOrEmpty(uploadNspisFileResult.error.NsipsId))
+                                if (!string.IsNullOrEmpty(uploadNsipsFileResult.error.NsipsId))
                                 {
-                                    AddNsipsErrorModelList(uploadNspisFileResult.error);
+                                    AddNsipsErrorModelList(uploadNsipsFileResult.error);
                                 }
 
                                 // Failing to delete the data file is reported, but the index file
@@ -384,7 +384,7 @@ namespace Tortabex.Service
                             }
                             else
                             {
-                                Utils.LoggerDebug("NSPIS file load fail， " + fileInfo.Name);
+                                Utils.LoggerDebug("NSIPS file load fail， " + fileInfo.Name);
 
                             }
                         }
@@ -419,7 +419,7 @@ namespace Tortabex.Service
                 Name = "NsipsFile_" + fileInfo.Name,
                 CallBack = (string res) =>
                 {
-                    Console.WriteLine("【NspisService】AddToTaskQueue，callBack result is  " + res + " ");
+                    Console.WriteLine("【NsipsService】AddToTaskQueue，callBack result is  " + res + " ");
                 }
             };
 
