@@ -13,14 +13,14 @@ namespace Tortabex
     {
         /// <summary>
         /// Domain in use; empty until login, device registration or the
-        /// launch's merchant info picks one of kUrlkDomains.
+        /// launch's merchant info picks one of kUrlDomains.
         /// </summary>
         public static string kDomain = "";
 
         /// <summary>
         /// Candidate domains, tried in order (App.config setting "ApiDomains", comma separated).
         /// </summary>
-        public static IEnumerable<string> kUrlkDomains = (ConfigurationManager.AppSettings["ApiDomains"] ?? "")
+        public static IEnumerable<string> kUrlDomains = (ConfigurationManager.AppSettings["ApiDomains"] ?? "")
             .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
         private static string credentialStr = "";
@@ -49,10 +49,10 @@ namespace Tortabex
         public static string kNsipsListUrl = "/web/nsips";
 
         /// <summary>
-        /// kDomain, or the first of kUrlkDomains while none is chosen (the launch migration of the
+        /// kDomain, or the first of kUrlDomains while none is chosen (the launch migration of the
         /// old config.dat runs before that). kDomain stays empty until a domain is chosen.
         /// </summary>
-        public static string kUrlDomain() => string.IsNullOrEmpty(kDomain) ? kUrlkDomains.FirstOrDefault() ?? "" : kDomain;
+        public static string kUrlDomain() => string.IsNullOrEmpty(kDomain) ? kUrlDomains.FirstOrDefault() ?? "" : kDomain;
 
         public static string kAsyncApplyURL() => kUrlDomain() + "/api/scan/apply";
         public static string kAsyncDetailURL() => kUrlDomain() + "/api/prescription/detail";

@@ -55,7 +55,7 @@ namespace Tortabex.Common
             MerchantResult result = null;
             if (string.IsNullOrEmpty(Config.kDomain))
             {
-                foreach (string domain in Config.kUrlkDomains)
+                foreach (string domain in Config.kUrlDomains)
                 {
                     Config.kDomain = domain;
                     result = NetworkApi<MerchantResult>.Instance.RequestData(Config.kMerchantInfo()).Result.result;

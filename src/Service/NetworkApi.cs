@@ -388,8 +388,7 @@ namespace Tortabex.Service
                     if (RefreshTokenService.GetRefreshToken().Result == false)
                     {
                         Console.WriteLine("3.2 UploadFile 正在运行中的 tokenTask 返回false，return");
-                        Exception exception1 = new Exception("UploadFile, GetRefreshToken() error,Result is null");
-                        Utils.UploadHandleError("NetworkApi", url, exception1);
+                        Utils.UploadHandleError("NetworkApi", url, new Exception("UploadFile, GetRefreshToken() error,Result is null"));
                         return new WebResponse<T>() { code = kErrorBackCode, msg = "" };
                     }
                     else
@@ -463,8 +462,7 @@ namespace Tortabex.Service
                     else if (web.code == 402)
                     {
                         Console.WriteLine("4.2. UploadFile  返回值是402 ，去刷新token ");
-                        Exception exception1 = new Exception("UploadFile code is 402,now refreash token");
-                        Utils.UploadHandleError("NetworkApi", url, exception1);
+                        Utils.UploadHandleError("NetworkApi", url, new Exception("UploadFile code is 402,now refreash token"));
                         // 402
                         // 可能是刷新 token 失败了
                         if (RefreshTokenService.GetRefreshToken() != null && RefreshTokenService.GetRefreshToken().Status == TaskStatus.Running)
@@ -586,8 +584,7 @@ namespace Tortabex.Service
                     if (RefreshTokenService.GetRefreshToken().Result == false)
                     {
                         Console.WriteLine("3.2 UploadFile 正在运行中的 tokenTask 返回false，return");
-                        Exception exception1 = new Exception("UploadFile, GetRefreshToken() error,Result is null");
-                        Utils.UploadHandleError("NetworkApi", url, exception1);
+                        Utils.UploadHandleError("NetworkApi", url, new Exception("UploadFile, GetRefreshToken() error,Result is null"));
                         return new WebResponse<T>() { code = kErrorBackCode, msg = "" };
                     }
                     else
@@ -639,8 +636,7 @@ namespace Tortabex.Service
                     {
 
                         Console.WriteLine("4.2. UploadFile  返回值是402 ，去刷新token ");
-                        Exception exception1 = new Exception("UploadFile code is 402,now refreash token");
-                        Utils.UploadHandleError("NetworkApi", url, exception1);
+                        Utils.UploadHandleError("NetworkApi", url, new Exception("UploadFile code is 402,now refreash token"));
                         // 402
                         // 可能是刷新 token 失败了
                         if (RefreshTokenService.GetRefreshToken() != null && RefreshTokenService.GetRefreshToken().Status == TaskStatus.Running)
@@ -756,8 +752,7 @@ namespace Tortabex.Service
                     if (RefreshTokenService.GetRefreshToken().Result == false)
                     {
                         Console.WriteLine("3.2 UploadFile 正在运行中的 tokenTask 返回false，return");
-                        Exception exception1 = new Exception("UploadFile, GetRefreshToken() error,Result is null");
-                        Utils.UploadHandleError("NetworkApi", url, exception1);
+                        Utils.UploadHandleError("NetworkApi", url, new Exception("UploadFile, GetRefreshToken() error,Result is null"));
                         return new WebResponse<T>() { code = kErrorBackCode, msg = "" };
                     }
                     else
@@ -794,8 +789,7 @@ namespace Tortabex.Service
                     else if (webObj.code == 402)
                     {
                         Console.WriteLine("4.2. UploadFile  返回值是402 ，去刷新token ");
-                        Exception exception1 = new Exception("UploadFile code is 402,now refreash token");
-                        Utils.UploadHandleError("NetworkApi", url, exception1);
+                        Utils.UploadHandleError("NetworkApi", url, new Exception("UploadFile code is 402,now refreash token"));
                         // 402
                         // 可能是刷新 token 失败了
                         if (RefreshTokenService.GetRefreshToken() != null && RefreshTokenService.GetRefreshToken().Status == TaskStatus.Running)

@@ -280,7 +280,7 @@ namespace Tortabex.Service
                     FileErrTimer = new System.Timers.Timer();
                     FileErrTimer.Interval = 10000;
                     FileErrTimer.Enabled = true; //当Enabled属性设置为true时,设置的间隔时间生效,即enabled = true开启定时器    
-                    FileErrTimer.Elapsed += new System.Timers.ElapsedEventHandler(FileErrTimer1_Elapsed);
+                    FileErrTimer.Elapsed += new System.Timers.ElapsedEventHandler(FileErrTimer_Elapsed);
                     FileErrTimer.Start();
                 }
                 else
@@ -320,12 +320,12 @@ namespace Tortabex.Service
         /// Runs on a timer thread every 10 s until the watcher starts again. isHandling stops
         /// overlapping ticks, and it is reset on every path.
         /// </summary>
-        private void FileErrTimer1_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void FileErrTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
-            Console.WriteLine($"FileErrTimer1_Elapsed ----------时间到了");
+            Console.WriteLine($"FileErrTimer_Elapsed ----------时间到了");
             if (isHandling)
             {
-                Console.WriteLine($"FileErrTimer1_Elapsed ---------正在处理中---");
+                Console.WriteLine($"FileErrTimer_Elapsed ---------正在处理中---");
                 return;
             }
             isHandling = true; // 防止重复请求
@@ -437,7 +437,7 @@ namespace Tortabex.Service
                     Utils.LoggerDebug("RegOKTimer is null,init");
                     regOKTimer = new System.Timers.Timer();
                     regOKTimer.Interval = mRegInterval;
-                    regOKTimer.Elapsed += new System.Timers.ElapsedEventHandler(RegOKTimer1_Elapsed);//到达时间的时候执行事件；
+                    regOKTimer.Elapsed += new System.Timers.ElapsedEventHandler(RegOKTimer_Elapsed);//到达时间的时候执行事件；
                     regOKTimer.Start();
                 }
                 else
@@ -492,7 +492,7 @@ namespace Tortabex.Service
         /// starting while the previous request is still blocked on .Result, so every branch below
         /// must reset it to false.
         /// </summary>
-        private void RegOKTimer1_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+        private void RegOKTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             if (TaskIdUtils.IsEmpty())
             {

@@ -37,22 +37,22 @@ namespace Tortabex.Service
                     indexPath = result[1];
                 }
 
-                bool result1 = SaveToDirWithNameTxt(outPath, txtName, txt, GlobalValues.JahisOutput);
-                Console.WriteLine($"output result = {result1}");
+                bool allSaved = SaveToDirWithNameTxt(outPath, txtName, txt, GlobalValues.JahisOutput);
+                Console.WriteLine($"output result = {allSaved}");
                 if (dataPath != "")
                 {
                     // Short-circuits: once an earlier write fails, later destinations are not
                     // written at all.
-                    result1 = result1 && SaveToDirWithNameTxt(dataPath, txtName, txt, GlobalValues.JahisData);
-                    Console.WriteLine($"data result = {result1}");
+                    allSaved = allSaved && SaveToDirWithNameTxt(dataPath, txtName, txt, GlobalValues.JahisData);
+                    Console.WriteLine($"data result = {allSaved}");
                 }
                 if (indexPath != "")
                 {
-                    result1 = result1 && SaveToDirWithNameTxt(indexPath, txtName, txt, GlobalValues.JahisIndex);
-                    Console.WriteLine($"index result = {result1}");
+                    allSaved = allSaved && SaveToDirWithNameTxt(indexPath, txtName, txt, GlobalValues.JahisIndex);
+                    Console.WriteLine($"index result = {allSaved}");
                 }
-                Console.WriteLine($"dest result = {result1}");
-                return result1;
+                Console.WriteLine($"dest result = {allSaved}");
+                return allSaved;
 
             }
             catch (Exception e)

@@ -187,17 +187,17 @@ namespace Tortabex.Service
 
                     // ExecuteFunc is given 3 attempts; a null result is treated as all attempts
                     // failing.
-                    BoolResult result2 = NetworkApi<BoolResult>.Instance.ExecuteFunc(() =>
+                    BoolResult uploadResult = NetworkApi<BoolResult>.Instance.ExecuteFunc(() =>
                     {
                         return NetworkApi<BoolResult>.Instance.UploadFile(Config.kUploadFailPdf(), par, filePath);
                     }, 3).Result.result;
 
-                    if (result2 == null)
+                    if (uploadResult == null)
                     {
                         Utils.UploadHandleError("loadErrorPdfService", "loadZip", new Exception($"{filePath} Try three times,load pdf error "));
                         return false;
                     }
-                    else if (result2.result)
+                    else if (uploadResult.result)
                     {
 
                         Utils.LoggerDebug($"{filePath}  load success");

@@ -340,10 +340,10 @@ namespace Tortabex.ViewModels
                         NotScanedNum = 0;
                         QRTextModelList.RemoveRange(0, QRTextModelList.Count);
 
-                        FloatWindow window1 = window as FloatWindow;
-                        if (window1 != null)
+                        FloatWindow floatWindow = window as FloatWindow;
+                        if (floatWindow != null)
                         {
-                            window1.Height = FloatWindowValue.NoQRHeight;
+                            floatWindow.Height = FloatWindowValue.NoQRHeight;
                         }
 
                         // The notice is shown after the resize so it appears over the final
@@ -358,21 +358,21 @@ namespace Tortabex.ViewModels
                         QRIndexMode = 0;
                         NotScanedNum = 0;
 
-                        FloatWindow window1 = window as FloatWindow;
-                        if (window1 != null)
+                        FloatWindow floatWindow = window as FloatWindow;
+                        if (floatWindow != null)
                         {
-                            window1.Height = FloatWindowValue.HasQRHeight;
+                            floatWindow.Height = FloatWindowValue.HasQRHeight;
                         }
 
-                        FloatQRWindow floatQRWindow1 = GetFloatQRWindow();
-                        if (floatQRWindow1 == null)
+                        FloatQRWindow openQRWindow = GetFloatQRWindow();
+                        if (openQRWindow == null)
                         {
                             FloatQRWindow floatQRWindow = new FloatQRWindow();
                             floatQRWindow.Show();
                         }
                         else
                         {
-                            floatQRWindow1.Show();
+                            openQRWindow.Show();
                         }
                     }
                     break;
@@ -694,11 +694,11 @@ namespace Tortabex.ViewModels
                 NetworkOKTimer = new System.Timers.Timer();
                 // Default poll interval is 60 s; the server can change it through pollSelfMs.
                 NetworkOKTimer.Interval = 60 * 1000;
-                NetworkOKTimer.Elapsed += new ElapsedEventHandler(NetworkOKTimer1_Elapsed);
+                NetworkOKTimer.Elapsed += new ElapsedEventHandler(NetworkOKTimer_Elapsed);
                 NetworkOKTimer.Enabled = true;
                 NetworkOKTimer.AutoReset = true;
                 NetworkOKTimer.Start();
-                NetworkOKTimer1_Elapsed(NetworkOKTimer, null);
+                NetworkOKTimer_Elapsed(NetworkOKTimer, null);
             }
             catch (Exception e)
             {
@@ -721,7 +721,7 @@ namespace Tortabex.ViewModels
         /// Polls the server for status, messages, log requests, settings and new results. The flag
         /// skips a tick while an earlier poll has not finished.
         /// </summary>
-        private void NetworkOKTimer1_Elapsed(object sender, ElapsedEventArgs e)
+        private void NetworkOKTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             if (isNetworkOKRequesting)
             {

@@ -148,12 +148,12 @@ namespace Tortabex.ViewModels
 
                 //// 调用接口，登录结果
                 WebResponse<UserInfoModel> webResponse = null;
-                // With no remembered domain, each address in kUrlkDomains is tried in order. The
+                // With no remembered domain, each address in kUrlDomains is tried in order. The
                 // first one whose response has a non-null result is stored in Config.kDomain, so
                 // later logins go straight to it.
                 if (string.IsNullOrEmpty(Config.kDomain))
                 {
-                    foreach (var itemDomain in Config.kUrlkDomains)
+                    foreach (var itemDomain in Config.kUrlDomains)
                     {
                         Utils.LoggerDebug($"Start to login {itemDomain}");
                         // .Result blocks this worker thread until the request finishes. That is
@@ -162,7 +162,7 @@ namespace Tortabex.ViewModels
                         webResponse = NetworkApi<UserInfoModel>.Instance.RequestData($"{itemDomain}{Config.kLoginURL}", parameters).Result;
                         // If every domain returns a null result, webResponse keeps the last
                         // domain's response, and the failure branch shows that response's msg. If
-                        // kUrlkDomains is empty, webResponse stays null.
+                        // kUrlDomains is empty, webResponse stays null.
                         if (webResponse.result != null)
                         {
                             Config.kDomain = itemDomain;

@@ -760,7 +760,7 @@ namespace Tortabex.ViewModels
                 // The collections are rebuilt so that binding gets a PropertyChanged for the whole
                 // collection. The item objects are the same instances with selected reset from
                 // LastNoSelectList, so everything absent from that list ends up ticked.
-                ObservableCollection<OptionModel> tmp1 = new ObservableCollection<OptionModel>();
+                ObservableCollection<OptionModel> restoredHospitalModels = new ObservableCollection<OptionModel>();
                 foreach (OptionModel item in HospitalModels)
                 {
                     item.selected = true;
@@ -768,11 +768,11 @@ namespace Tortabex.ViewModels
                     {
                         item.selected = false;
                     }
-                    tmp1.Add(item);
+                    restoredHospitalModels.Add(item);
                 }
-                HospitalModels = tmp1;
+                HospitalModels = restoredHospitalModels;
 
-                ObservableCollection<OptionModel> tmp2 = new ObservableCollection<OptionModel>();
+                ObservableCollection<OptionModel> restoredPatientModels = new ObservableCollection<OptionModel>();
                 foreach (OptionModel item in PatientModels)
                 {
                     item.selected = true;
@@ -780,11 +780,11 @@ namespace Tortabex.ViewModels
                     {
                         item.selected = false;
                     }
-                    tmp2.Add(item);
+                    restoredPatientModels.Add(item);
                 }
-                PatientModels = tmp2;
+                PatientModels = restoredPatientModels;
 
-                ObservableCollection<OptionModel> tmp3 = new ObservableCollection<OptionModel>();
+                ObservableCollection<OptionModel> restoredMedicineModels = new ObservableCollection<OptionModel>();
                 foreach (OptionModel item in MedicineModels)
                 {
                     item.selected = true;
@@ -792,9 +792,9 @@ namespace Tortabex.ViewModels
                     {
                         item.selected = false;
                     }
-                    tmp3.Add(item);
+                    restoredMedicineModels.Add(item);
                 }
-                MedicineModels = tmp3;
+                MedicineModels = restoredMedicineModels;
 
 
                 // This refreshes the current hidden list after the restore. Otherwise

@@ -32,7 +32,7 @@ namespace Tortabex.Views
                 // a non-empty deviceId is kept in Config.kDomain for later calls.
                 if (string.IsNullOrEmpty(Config.kDomain))
                 {
-                    foreach (string domain in Config.kUrlkDomains)
+                    foreach (string domain in Config.kUrlDomains)
                     {
                         Common.Utils.LoggerDebug("Start to RequestData " + domain);
                         // If every candidate fails, credentialResult holds the last server's

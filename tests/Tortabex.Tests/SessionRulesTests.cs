@@ -181,7 +181,7 @@ namespace Tortabex.Tests
 
                 // At launch its folders are posted before a domain is chosen: the first candidate
                 // domain serves.
-                Config.kUrlkDomains = new[] { domain };
+                Config.kUrlDomains = new[] { domain };
                 Config.kDomain = "";
                 var migrated = new Dictionary<string, object> { { "path_source", read.InputDirPath } };
                 Assert.NotNull(NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kUpdateMerchantInfo(), migrated).Result.result);

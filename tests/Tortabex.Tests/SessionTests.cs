@@ -44,7 +44,7 @@ namespace Tortabex.Tests
             // At launch with a stored session no domain is chosen: a dead first candidate is
             // passed over and the one that answers is kept.
             string domain = Config.kDomain;
-            Config.kUrlkDomains = new[] { $"http://127.0.0.1:{ServerFixture.FreePort()}", domain };
+            Config.kUrlDomains = new[] { $"http://127.0.0.1:{ServerFixture.FreePort()}", domain };
             Config.kDomain = "";
             MerchantResult merchant = Utils.LoadMerchantInfo();
             Assert.Equal(domain, Config.kDomain);
