@@ -50,8 +50,7 @@ namespace Tortabex
                     try
                     {
                         Utils.LoggerDebug("Start FindWindow");
-                        IntPtr hwnd;
-                        hwnd = FindWindow(null, "brivalin");
+                        IntPtr hwnd = FindWindow(null, "brivalin");
                         if (hwnd == IntPtr.Zero)
                         {
                             Utils.LoggerDebug("FindWindow fail");

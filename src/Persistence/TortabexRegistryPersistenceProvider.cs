@@ -87,7 +87,6 @@ namespace Tortabex.Persistence
                         foreach (KeyValuePair<string, string> dic in keyInfos)
                         {
                             string oldKey = dic.Key;
-                            string newKey = dic.Value;
 
                             if (valueNames.Contains(oldKey))
                             {
@@ -368,7 +367,7 @@ namespace Tortabex.Persistence
         public double GetQRMarRight()
         {
             // Default margin is 0 when nothing valid is stored.
-            double wh = 0;
+            double marRight = 0;
             try
             {
                 using (RegistryKey key = Registry.CurrentUser.OpenSubKey(RegistryLocation))
@@ -377,7 +376,7 @@ namespace Tortabex.Persistence
 
                     if (value != null)
                     {
-                        wh = Double.Parse(value.ToString());
+                        marRight = Double.Parse(value.ToString());
                     }
                 }
             }
@@ -386,7 +385,7 @@ namespace Tortabex.Persistence
                 Common.Utils.UploadHandleError("Registry", "GetQRMarRight", ex);
             }
 
-            return wh;
+            return marRight;
         }
 
         public void SetQRMarRight(double mar)

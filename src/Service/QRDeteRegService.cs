@@ -29,7 +29,7 @@ namespace Tortabex.Service
                     string srPrototxt,
                     string srCaffemodel,
                     string imgPath,
-                    ref int rInt,
+                    ref int decodeLength,
                     ref int rotaionNum,
                     bool isDebug);
 
@@ -47,7 +47,7 @@ namespace Tortabex.Service
             int width,
             int height,
             int stride,
-            ref int rInt,
+            ref int decodeLength,
             ref int rotaionNum,
             byte[] imageResult,
             ref int destWidth,
@@ -66,27 +66,27 @@ namespace Tortabex.Service
                 // The four model files are looked up in the program's folder, so a launch from
                 // another working directory still finds them.
                 var currentPath = AppDomain.CurrentDomain.BaseDirectory;
-                var prototxt = Path.Combine(currentPath, "detect.prototxt");
-                var caffemodel = Path.Combine(currentPath, "detect.caffemodel");
+                var dePrototxt = Path.Combine(currentPath, "detect.prototxt");
+                var deCaffemodel = Path.Combine(currentPath, "detect.caffemodel");
 
-                var prototxt2 = Path.Combine(currentPath, "sr.prototxt");
-                var caffemodel2 = Path.Combine(currentPath, "sr.caffemodel");
+                var srPrototxt = Path.Combine(currentPath, "sr.prototxt");
+                var srCaffemodel = Path.Combine(currentPath, "sr.caffemodel");
 
                 // If any model file or the image is missing, the native call is skipped and an
                 // empty string is returned.
                 if
-                    (File.Exists(prototxt) && File.Exists(caffemodel)
-                    && File.Exists(prototxt2) && File.Exists(caffemodel2)
+                    (File.Exists(dePrototxt) && File.Exists(deCaffemodel)
+                    && File.Exists(srPrototxt) && File.Exists(srCaffemodel)
                     && !string.IsNullOrEmpty(imgPath) && File.Exists(imgPath))
                 {
                     int decodeLength = 0;
                     int rotaionNum = -1;
-                    var intptr = HanldeImgPath(prototxt, caffemodel, prototxt2, caffemodel2, imgPath, ref decodeLength, ref rotaionNum, false);
+                    var intptr = HanldeImgPath(dePrototxt, deCaffemodel, srPrototxt, srCaffemodel, imgPath, ref decodeLength, ref rotaionNum, false);
                     // decodeLength counts the trailing NUL byte. For example, a length of 11 gives
                     // 10 characters of text after the NUL is removed.
-                    byte[] bPath = new byte[decodeLength];
-                    Marshal.Copy(intptr, bPath, 0, decodeLength);
-                    string resultStr = Encoding.GetEncoding("shift_jis").GetString(bPath);
+                    byte[] textBytes = new byte[decodeLength];
+                    Marshal.Copy(intptr, textBytes, 0, decodeLength);
+                    string resultStr = Encoding.GetEncoding("shift_jis").GetString(textBytes);
 
                     byte[] b = new byte[] { 0x00 };
                     string tmp = Encoding.ASCII.GetString(b);
@@ -176,10 +176,10 @@ namespace Tortabex.Service
                         // A length of 1 or less means no text, at most the terminator alone.
                         if (decodeLength > 1)
                         {
-                            byte[] jpgImg = new byte[decodeLength];
-                            Marshal.Copy(intptr, jpgImg, 0, decodeLength);
+                            byte[] textBytes = new byte[decodeLength];
+                            Marshal.Copy(intptr, textBytes, 0, decodeLength);
 
-                            string resultStr = System.Text.Encoding.GetEncoding("shift_jis").GetString(jpgImg);
+                            string resultStr = System.Text.Encoding.GetEncoding("shift_jis").GetString(textBytes);
                             byte[] b = new byte[] { 0x00 };
                             string tmp = System.Text.Encoding.ASCII.GetString(b);
                             if (resultStr.EndsWith(tmp, StringComparison.Ordinal))
@@ -209,12 +209,12 @@ namespace Tortabex.Service
                         else
                         {
                             Console.WriteLine(string.Format("start Byte2Bitmap,destW = {0},destH = {1} ", destWidth, destHeight));
-                            var tmpS = Byte2Bitmap(imageResult, destWidth, destHeight, bmp.HorizontalResolution, bmp.VerticalResolution);
-                            if (tmpS != null)
+                            var rotatedBmp = Byte2Bitmap(imageResult, destWidth, destHeight, bmp.HorizontalResolution, bmp.VerticalResolution);
+                            if (rotatedBmp != null)
                             {
-                                destBmp = JpgHelper.CompressImage(tmpS, 92);
-                                Utils.LoggerDebug(string.Format("Byte2Bitmap OK,the width is {0}", tmpS.Width));
-                                tmpS.Dispose();
+                                destBmp = JpgHelper.CompressImage(rotatedBmp, 92);
+                                Utils.LoggerDebug(string.Format("Byte2Bitmap OK,the width is {0}", rotatedBmp.Width));
+                                rotatedBmp.Dispose();
                             }
                         }
                     }
@@ -347,11 +347,11 @@ namespace Tortabex.Service
                     //string原文编码，转化成byte数组； 
                     byte[] bytes = sjisEnc.GetBytes(source);
                     //byte数组，转换成Unicode编码
-                    byte[] utf8Bytes = Encoding.Convert(sjisEnc, Encoding.Unicode, bytes);
+                    byte[] unicodeBytes = Encoding.Convert(sjisEnc, Encoding.Unicode, bytes);
                     StringBuilder sb = new StringBuilder();
-                    for (int i = 0; i < utf8Bytes.Length; i += 2)
+                    for (int i = 0; i < unicodeBytes.Length; i += 2)
                     {
-                        sb.AppendFormat("\\u{0:x2}{1:x2}", utf8Bytes[i + 1], utf8Bytes[i]);
+                        sb.AppendFormat("\\u{0:x2}{1:x2}", unicodeBytes[i + 1], unicodeBytes[i]);
                     }
                     unicodeStr = sb.ToString();
                 }

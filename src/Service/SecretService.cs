@@ -1,5 +1,4 @@
 using Spire.Pdf;
-using Spire.Pdf.Graphics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,9 +40,9 @@ namespace Tortabex.Service
                 // result stays empty.
                 if (resultLength > 1)
                 {
-                    byte[] sjGetStr = new byte[resultLength];
-                    Marshal.Copy(intptr, sjGetStr, 0, resultLength);
-                    string resultStr = System.Text.Encoding.UTF8.GetString(sjGetStr);
+                    byte[] resultBytes = new byte[resultLength];
+                    Marshal.Copy(intptr, resultBytes, 0, resultLength);
+                    string resultStr = System.Text.Encoding.UTF8.GetString(resultBytes);
 
                     byte[] b = new byte[] { 0x00 };
                     string tmp = System.Text.Encoding.ASCII.GetString(b);
@@ -139,16 +138,16 @@ namespace Tortabex.Service
 
                         zipStream.Password = pass;
                         byte[] buffer = new byte[4096];
-                        foreach (string pId in taskIds)
+                        foreach (string taskId in taskIds)
                         {
-                            string imgPath = pId + ".jpeg";
+                            string imgName = taskId + ".jpeg";
                             // Each page is read from the destination directory as <taskId>.jpeg
                             // and deleted once it has been zipped. A failed delete is ignored.
-                            var onePageFile = Path.Combine(destPdf, imgPath);
+                            var onePageFile = Path.Combine(destPdf, imgName);
                             if (File.Exists(onePageFile))
                             {
-                                Utils.LoggerDebug("In ZipImgFile, imgName = " + imgPath + " is Exist");
-                                ZipEntry entry = new ZipEntry(imgPath);
+                                Utils.LoggerDebug("In ZipImgFile, imgName = " + imgName + " is Exist");
+                                ZipEntry entry = new ZipEntry(imgName);
                                 entry.DateTime = DateTime.Now;
                                 entry.AESKeySize = 256;
                                 zipStream.PutNextEntry(entry);

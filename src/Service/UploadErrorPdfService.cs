@@ -88,7 +88,7 @@ namespace Tortabex.Service
                                 else
                                 {
                                     Console.WriteLine("zipFile.Length > 5M");
-                                    await SplitAndUploadZipFileAsync(item);
+                                    await SplitAndUploadPdfFileAsync(item);
                                 }
                             }
                         }
@@ -107,7 +107,7 @@ namespace Tortabex.Service
         }
 
         //分割大文件，分段发送.
-        private static async Task SplitAndUploadZipFileAsync(FileInfo oriPdfFile)
+        private static async Task SplitAndUploadPdfFileAsync(FileInfo oriPdfFile)
         {
             // Parts are 500 KB (512000 bytes); e.g. a 6 MB file (6291456 bytes) gives ceil(12.29)
             // = 13 parts, the last one shorter.

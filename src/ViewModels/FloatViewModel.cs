@@ -319,7 +319,7 @@ namespace Tortabex.ViewModels
                         {
                             return;
                         }
-                        bool element = false;
+                        bool savedPending = false;
                         // Codes are saved only when some are pending, an output folder is set and
                         // the folder check returns no error text; otherwise they are dropped with
                         // the window.
@@ -331,7 +331,7 @@ namespace Tortabex.ViewModels
                             {
                                 Service.RegService.SaveToTxt(viewModel.qrContent, viewModel.filename, viewModel.id);
                             }
-                            element = true;
+                            savedPending = true;
                         }
                         QRIndexMode = 1;
                         // The window is disposed before the queue is cleared, so later adds find
@@ -348,7 +348,7 @@ namespace Tortabex.ViewModels
 
                         // The notice is shown after the resize so it appears over the final
                         // layout, and only when codes were actually saved.
-                        if (element)
+                        if (savedPending)
                         {
                             System.Windows.MessageBox.Show(Application.Current.MainWindow, I18nStrings.QRNotHandleMessage);
                         }

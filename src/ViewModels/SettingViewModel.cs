@@ -426,7 +426,7 @@ namespace Tortabex.ViewModels
 
         }
         #endregion
-        #region Nsips  
+        #region PreZip
         RelayCommand selectPreZipCommand;
         public RelayCommand SelectPreZipCommand
         {
@@ -615,11 +615,11 @@ namespace Tortabex.ViewModels
             {
                 // .Result blocks the worker thread, not the UI thread, since this runs inside
                 // Task.Run.
-                var config = Tortabex.Service.NetworkApi<MerchantListResult>.Instance.RequestData(Config.kMerchantList(), null).Result;
+                var response = Tortabex.Service.NetworkApi<MerchantListResult>.Instance.RequestData(Config.kMerchantList(), null).Result;
 
                 // If the request object itself is null, this line throws on the worker thread and
                 // the dispatcher block never runs.
-                var result = config.result;
+                var result = response.result;
                 System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
                     RequestState = 1;
@@ -1505,9 +1505,9 @@ namespace Tortabex.ViewModels
 
                 Task.Run(() =>
                 {
-                    var config = Tortabex.Service.NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kUpdateMerchantInfo(), merchantTmp).Result;
+                    var response = Tortabex.Service.NetworkApi<List<NoneResult>>.Instance.RequestData(Config.kUpdateMerchantInfo(), merchantTmp).Result;
 
-                    var result = config.result;
+                    var result = response.result;
                     // The flag is cleared on the worker thread before the UI update, so a new save
                     // can start while the result dialog is still being prepared.
                     mIsRequesting = false;

@@ -61,10 +61,10 @@ namespace Tortabex.Views
 
             Console.WriteLine("QRItemMaxH = {0} QRItemMaxW = {1} ", maxH, maxW);
 
-            // 40 pads the image width, and 102 per card leaves room beside the image; the window
-            // holds three cards, so a 200 image gives 240 x 906 before clamping.
+            // 40 pads the image width, and ItemHToImage per card leaves room beside the image; the
+            // window holds three cards, so a 200 image gives 240 x 906 before clamping.
             var tempwidth = GlobalValues.QRImageWH + 40;
-            var tempH = (GlobalValues.QRImageWH + 102) * 3;
+            var tempH = (GlobalValues.QRImageWH + QRItemValue.ItemHToImage) * 3;
 
             if (tempwidth > this.MaxWidth)
             {
@@ -116,7 +116,7 @@ namespace Tortabex.Views
             viewModel.SetQRImgSour();
             qritem.DataContext = viewModel;
             qritem.UpdateDelegate += QRItem_updateDelegate;//追加
-            qritem.Unloaded += (object e, RoutedEventArgs s) =>
+            qritem.Unloaded += (object sender, RoutedEventArgs e) =>
             {
                 // Unsubscribing on Unloaded keeps a removed card from calling back into this
                 // window.
@@ -125,7 +125,7 @@ namespace Tortabex.Views
             };
             Canvas.SetLeft(qritem, 0);
 
-            var tempOffsetY = GlobalValues.QRImageWH + 102;
+            var tempOffsetY = GlobalValues.QRImageWH + QRItemValue.ItemHToImage;
 
             // Slot offsets follow the current child count: the first card starts lowest and falls
             // longest, later cards start higher with shorter fall times; a fourth card gets no Top
@@ -154,8 +154,8 @@ namespace Tortabex.Views
             var destH = destW ;
             // The new size is stored globally so later cards and the next Loaded pass use it.
             GlobalValues.QRImageWH = destH;
-            var baseY = destW + 40 ;
-            var baseYHeight = destH + 102;
+            var windowWidth = destW + 40 ;
+            var cardHeight = destH + QRItemValue.ItemHToImage;
             foreach (FloatQRItem child in BgStackPanel.Children)
             {
                 child.ImageBorder.Width = destW;
@@ -164,8 +164,8 @@ namespace Tortabex.Views
 
             // Unlike Loaded, this size is not clamped here; MaxHeight and MaxWidth set in Loaded
             // still limit it.
-            this.Height = baseYHeight * 3;
-            this.Width = baseY;
+            this.Height = cardHeight * 3;
+            this.Width = windowWidth;
             // The window is re-anchored after the width changes so its right margin stays
             // MarRight.
             Left = SystemParameters.PrimaryScreenWidth - this.Width - GlobalValues.MarRight;
@@ -178,7 +178,7 @@ namespace Tortabex.Views
                 this.Top
             );
             Console.WriteLine("suoxiao   width = {0} height = {1} x3 = {2} ",
-                    baseY, baseYHeight, baseYHeight * 3);
+                    windowWidth, cardHeight, cardHeight * 3);
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)

@@ -124,22 +124,21 @@ namespace Tortabex.Views
                 // ignored. It is closed through the kSelectDirWindowCloseToken message.
                 if (selectDirWindow == null)
                 {
-                    // The local names are crossed, but the values land correctly: the dialog's Top
-                    // gets this.Top and its Left gets this.Left. When maximized, both are 0, the
-                    // work-area origin.
-                    double selectLeft = this.Top;
-                    double selectTop = this.Left;
+                    // The dialog's Top gets this.Top and its Left gets this.Left. When maximized,
+                    // both are 0, the work-area origin.
+                    double selectTop = this.Top;
+                    double selectLeft = this.Left;
                     if (this.WindowState == WindowState.Maximized)
                     {
-                        selectLeft = 0;
                         selectTop = 0;
+                        selectLeft = 0;
                     }
 
                     Console.WriteLine(string.Format("new SelectDirWindow() this.ActualWidth  = {0}", this.ActualWidth));
                     selectDirWindow = new SelectDirWindow();
                     selectDirWindow.WindowStartupLocation = WindowStartupLocation.Manual;
-                    selectDirWindow.Top = selectLeft;
-                    selectDirWindow.Left = selectTop;
+                    selectDirWindow.Top = selectTop;
+                    selectDirWindow.Left = selectLeft;
 
                     // The dialog window takes this window's full size, so it covers it entirely.
                     selectDirWindow.Width = this.ActualWidth;

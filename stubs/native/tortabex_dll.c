@@ -6,8 +6,8 @@
  * Exports (Cdecl; C# bool is marshalled as a 4-byte int):
  *   int   TortabexInit(int isRegQr, int isEM);
  *   char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height,
- *                       int stride, int *rInt, int *rotaionNum, unsigned char *imageResult,
- *                       int *destWidth, int *destHeight, int isDebug);
+ *                       int stride, int *decodeLength, int *rotaionNum,
+ *                       unsigned char *imageResult, int *destWidth, int *destHeight, int isDebug);
  * HanldeImgPath (model-file based, no caller) is not provided.
  * rotaionNum: -2 no usable page, 0 upright (or no symbol), 1/2/3 the page was turned (the first
  * symbol's zbar orientation); then imageResult holds the upright page as packed BGR rows of
@@ -119,7 +119,7 @@ static int upright(const unsigned char *src, int pitch, int bpp, int w, int h, i
 }
 
 char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height, int stride,
-                    int *rInt, int *rotaionNum, unsigned char *imageResult,
+                    int *decodeLength, int *rotaionNum, unsigned char *imageResult,
                     int *destWidth, int *destHeight, int isDebug)
 {
     (void)isRegQr;
@@ -138,11 +138,11 @@ char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height
     int bpp = (width > 0 && pitch >= 4 * width) ? 4 : (width > 0 && pitch >= 3 * width) ? 3 : 1;
     if (!imageData || width <= 0 || height <= 0 || pitch < width) {
         if (rotaionNum) *rotaionNum = -2;   /* no page at all: nothing usable */
-        out = set_result(NULL, 0, rInt);
+        out = set_result(NULL, 0, decodeLength);
         goto done;
     }
     if (!init_locked()) {
-        out = set_result(NULL, 0, rInt);    /* page kept, no text */
+        out = set_result(NULL, 0, decodeLength);    /* page kept, no text */
         goto done;
     }
 
@@ -150,7 +150,7 @@ char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height
     size_t n = (size_t)width * height;
     unsigned char *grey = malloc(n);
     if (!grey) {
-        out = set_result(NULL, 0, rInt);
+        out = set_result(NULL, 0, decodeLength);
         goto done;
     }
     for (int y = 0; y < height; y++) {
@@ -200,7 +200,7 @@ char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height
                 fprintf(stderr, "TortabexDll: symbol %d at y=%d x=%d, %u bytes\n",
                         i, f[i].top, f[i].left, len);
         }
-        out = set_result(joined, joined ? off : 0, rInt);
+        out = set_result(joined, joined ? off : 0, decodeLength);
         int turns = f && k > 0 ? (int)zbar_symbol_get_orientation(f[0].sym) : 0;
         if (turns > 0 && bpp >= 3 && imageResult && (size_t)pitch * height >= n * 3
             && upright(imageData, pitch, bpp, width, height, turns, imageResult, destWidth, destHeight)
@@ -211,14 +211,14 @@ char *HanldeImgData(int isRegQr, unsigned char *imageData, int width, int height
     } else {
         if (is_blank(grey, n) && rotaionNum)
             *rotaionNum = -2;   /* empty page: the callers discard it / upload it as EmptyImg */
-        out = set_result(NULL, 0, rInt);
+        out = set_result(NULL, 0, decodeLength);
     }
     zbar_image_destroy(img);
     free(grey);
 done:
     if (isDebug)
         fprintf(stderr, "TortabexDll: %dx%d stride %d -> %d bytes, rotation %d\n",
-                width, height, stride, rInt ? *rInt : -1, rotaionNum ? *rotaionNum : 0);
+                width, height, stride, decodeLength ? *decodeLength : -1, rotaionNum ? *rotaionNum : 0);
     pthread_mutex_unlock(&lock);
     return out;
 }

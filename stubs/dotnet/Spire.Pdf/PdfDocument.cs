@@ -221,12 +221,3 @@ namespace Spire.Pdf
         }
     }
 }
-
-namespace Spire.Pdf.Graphics
-{
-    // Spire.Pdf.Graphics exists only so "using Spire.Pdf.Graphics;" resolves (SecretService.cs);
-    // nothing in this program uses a type from it.
-    internal static class NamespacePlaceholder
-    {
-    }
-}
