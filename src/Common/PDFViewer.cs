@@ -94,7 +94,7 @@ namespace Tortabex.Common
             }
             catch (System.IO.FileNotFoundException)
             {
-                // Under Mono (tests) the resource lookup reads every assembly attribute and fails
+                // Under Mono the resource lookup reads every assembly attribute and fails
                 // on the PresentationCore one the WPF build adds; the button keeps its text.
             }
             button.Click += (s, e) =>

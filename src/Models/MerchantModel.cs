@@ -70,7 +70,7 @@ namespace Tortabex.Models
         public List<SettingItemModel> switch_save_extension { get; set; }
 
         /// <summary>
-        /// "pdfsnips_mode": [
+        /// "pdf_selection_mode": [
         ///      {"index": 0,"name": "PDF全体"},
         //       {"index": 1,"name": "PDF一部分"},
         //       {"index": 2,"name": "写真"}

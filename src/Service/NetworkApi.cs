@@ -311,7 +311,7 @@ namespace Tortabex.Service
 
                         }
                     }
-                    else if (web.code == 429)
+                    else if (web.code == ErrorCode.FrequentlyCode)
                     {
                         return new WebResponse<T>()
                         {
@@ -427,7 +427,6 @@ namespace Tortabex.Service
                     else
                     {
                         Console.WriteLine("Upload error pdf");
-                        string fileName = Path.GetFileName(filePath);
                         content.Add(new ByteArrayContent(File.ReadAllBytes(filePath)), "file", "failPdf");
                     }
 
@@ -558,11 +557,9 @@ namespace Tortabex.Service
             HttpResponseMessage responseMessage = null;
             try
             {
-                object fileStateObj;
                 // par must contain a "fileStatus" key, but only the fileStatus parameter decides
                 // whether bytes are required. A null par throws here and ends as kRetryCode.
-                bool haveValue = par.TryGetValue("fileStatus", out fileStateObj);
-                if (!haveValue)
+                if (!par.ContainsKey("fileStatus"))
                 {
                     return new WebResponse<T>() { code = kErrorBackCode, msg = "" };
 

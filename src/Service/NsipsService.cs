@@ -462,7 +462,7 @@ namespace Tortabex.Service
         /// </summary>
         public static void AddModelToQRImgList()
         {
-            System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 NsipsErrorWindow errorWindow = GetErrorWindow();
                 if (errorWindow == null)
@@ -497,7 +497,7 @@ namespace Tortabex.Service
                         }
                     }
                 }
-            }));
+            });
 
         }
 
@@ -531,7 +531,7 @@ namespace Tortabex.Service
         /// </summary>
         public static void CloseWithViewModel(Object o)
         {
-            System.Windows.Application.Current.Dispatcher.Invoke((Action)(() =>
+            System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 if (o.GetType() == typeof(NsipsErrorItem))
                 {
@@ -573,7 +573,7 @@ namespace Tortabex.Service
                     AddModelToQRImgList();
                 }
 
-            }));
+            });
 
         }
         #endregion

@@ -1498,7 +1498,6 @@ namespace Tortabex.Service
                 {
                     return null;
                 }
-                var now = DateTime.Now;
                 doc = new Spire.Pdf.PdfDocument(filePath);
                 if (doc.Pages.Count != 1)
                 {
@@ -1695,7 +1694,6 @@ namespace Tortabex.Service
                                     if (isOK)
                                     {
                                         tiffImage.SelectActiveFrame(frameDimension, i);
-                                        var currentImgName = String.Format("{0}_{1}", imgNameWithoutExt, (i + 1));
                                         var bitmap = new Bitmap(tiffImage);
                                         var taskId = taskIds[index];
                                         var currentImgFileName = String.Format("{0}_{1}", imgNameWithoutExt, i + 1);
@@ -2193,7 +2191,6 @@ namespace Tortabex.Service
         /// </summary>
         private void UploadQRImgWithList(List<QRInfoModel> needMergeList, String applyId)
         {
-            List<QRInfoModel> handelModels = new List<QRInfoModel>();
             String mergedStr = "";
             List<string> include = new List<string>();
             //先把所有的Jahis拼接成整体，并把id返回，用于校正jahis
