@@ -96,11 +96,7 @@ namespace TortabexServer
 
         #region stored data (copies, taken under the lock)
 
-        public List<Account> Accounts => Locked(() => mAccounts.ToList());
-
         public List<StoredFile> Files => Locked(() => mFiles.Values.ToList());
-
-        public List<StoredPage> Pages => Locked(() => mPages.Values.ToList());
 
         public List<StoredPrescription> Prescriptions => Locked(() => mPrescriptions.Values.OrderBy(p => p.CreatedAtMs).ToList());
 
