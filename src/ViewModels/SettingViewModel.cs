@@ -1305,11 +1305,11 @@ namespace Tortabex.ViewModels
             if (SelectedInsuranceSymbol != null && SelectedInsuranceNumber != null && SelectedPeBearerNo != null && SelectedPeBeneficiaryNo != null)
             {
 
-                Dictionary<string, string> nmapT = new Dictionary<string, string>();
-                nmapT["11"] = SelectedInsuranceSymbol.index.ToString();
-                nmapT["12"] = SelectedInsuranceNumber.index.ToString();
-                nmapT["13"] = SelectedPeBearerNo.index.ToString();
-                nmapT["14"] = SelectedPeBeneficiaryNo.index.ToString();
+                Dictionary<string, string> switches = new Dictionary<string, string>();
+                switches["11"] = SelectedInsuranceSymbol.index.ToString();
+                switches["12"] = SelectedInsuranceNumber.index.ToString();
+                switches["13"] = SelectedPeBearerNo.index.ToString();
+                switches["14"] = SelectedPeBeneficiaryNo.index.ToString();
 
 
                 // The hidden list is rebuilt before CheckIsChange so that the comparison sees the
@@ -1317,7 +1317,7 @@ namespace Tortabex.ViewModels
                 mCurrentNoSelectList = GetNoSelectList();
 
                 CheckIsChange();
-                PreViewText = PreTextUtils.UpdateTextWithOptions(mCurrentNoSelectList, nmapT);
+                PreViewText = PreTextUtils.UpdateTextWithOptions(mCurrentNoSelectList, switches);
             }
         }
 

@@ -20,8 +20,6 @@ using System.Net.Http.Headers;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml.XPath;
 using System.Security.Cryptography;
-using WPFForm = System.Windows.Forms;
-using WPForm = System.Windows.Forms;
 using System.Windows.Markup;
 using System.Windows.Controls.Primitives;
 using GalaSoft.MvvmLight;
